@@ -1,0 +1,133 @@
+using System;
+
+namespace App.Meshes
+{
+	/// <summary>
+	/// Static helpers that build shapes on an n mesh by calling its ci, cj, ck, cq and cr members.
+	/// </summary>
+	public class MeshBuilder
+	{
+		public MeshBuilder()
+		{}
+
+		public static int AddPolygon(ref n mesh, params int[] indices)
+		{
+			// Indices are narrowed to short, so values above 32767 do not keep their value.
+			short[] shortIndices = new short[indices.Length];
+			for(int i = 0; i < indices.Length; i++)
+				shortIndices[i] = (short)indices[i];
+			mesh.cj(shortIndices);
+			return 0;
+		}
+
+		public static int AddPolygonInverted(ref n mesh, params int[] indices)
+		{
+			short[] shortIndices = new short[indices.Length];
+			for(int i = 0; i < indices.Length; i++)
+				shortIndices[i] = (short)indices[i];
+			mesh.ck(shortIndices);
+			return 0;
+		}
+
+		public static void AddBox(ref n mesh, float width, float height, float depth)
+		{
+			// A zero height or depth falls back to width, so AddBox(m, 2, 0, 0) gives a cube with
+			// corners at plus or minus 2 on every axis.
+			if(height == 0)
+				height = width;
+			if(depth == 0)
+				depth = width;
+
+			mesh.ci(width, height, -depth);
+			mesh.ci(width, -height, -depth);
+			mesh.ci(-width, -height, -depth);
+			mesh.ci(-width, height, -depth);
+			mesh.ci(width, height, depth);
+			mesh.ci(width, -height, depth);
+			mesh.ci(-width, -height, depth);
+			mesh.ci(-width, height, depth);
+
+			AddPolygon(ref mesh, 0, 1, 2, 3);
+			AddPolygon(ref mesh, 3, 2, 6, 7);
+			AddPolygon(ref mesh, 7, 6, 5, 4);
+			AddPolygon(ref mesh, 4, 5, 1, 0);
+			AddPolygon(ref mesh, 0, 3, 7, 4);
+			AddPolygon(ref mesh, 1, 5, 6, 2);
+		}
+
+		public static void AddCylinder(ref n mesh, int sides, float topRadius, float bottomRadius, float height)
+		{
+			// Three or fewer sides become 6; four and above are kept as given.
+			sides = sides <= 3 ? 6 : sides;
+			if(topRadius == 0 && bottomRadius == 0)
+				return;
+
+			float top = Math.Abs(topRadius);
+			float bottom = Math.Abs(bottomRadius);
+			// A zero radius on one end becomes 0.00001 before vertices are made; that end's cap is
+			// still skipped below because the raw radius is not positive.
+			if(top == 0)		top = 0.00001F;
+			if(bottom == 0)		bottom = 0.00001F;
+
+			float cosAngle = 0, sinAngle = 0;
+			// Vertices interleave, with top i at index 2i and bottom i at 2i+1; with 6 sides that
+			// is indices 0 to 11.
+			for(int i = 0; i < sides; i++)
+			{
+				cosAngle = (float)Math.Cos(((float)i / (float)sides) * 2 * Math.PI);
+				sinAngle = (float)Math.Sin(((float)i / (float)sides) * 2 * Math.PI);
+
+				mesh.ci(top * cosAngle, height / 2, top * sinAngle);
+				mesh.ci(bottom * cosAngle, -height / 2, bottom * sinAngle);
+			}
+
+			for(int i = 0; i < sides; i++)
+			{
+				// next wraps the last side back to 0 so the ring of side quads closes.
+				short next = (short)((i + 1) % (short)sides);
+				short[] indices = new short[] {(short)((2 * i) + 1), (short)(2 * i), (short)(2 * next), (short)((2 * next) + 1)};
+				mesh.cj(indices);
+			}
+
+			if(topRadius > 0)
+			{
+				short[] indices = new short[sides];
+				// The loop stops before 0, so indices[0] keeps its default 0, which is top vertex
+				// 0. After the reverse the top cap runs 2(sides-1) down to 0, the opposite order
+				// to the bottom cap.
+				for(short i = (short)(sides - 1); i > 0 ; i--)
+					indices[i] = (short)(2 * i);
+				Array.Reverse(indices);
+				mesh.cj(indices);
+			}
+
+			if(bottomRadius > 0)
+			{
+				short[] indices = new short[sides];
+				for(short i = (short)0; i < sides; i++)
+					indices[i] = (short)((2 * i) + 1);
+				mesh.cj(indices);
+			}
+
+			mesh.cr(true);
+		}
+
+		public static void AddSpan(ref n mesh, float value1, float value2, float value3, float length)
+		{
+			// A zero length adds nothing to the mesh.
+			if(length == 0)
+				return;
+
+			mesh.cq(value1, value2, value3, length);
+		}
+
+		public static int PackColor(int red, int green, int blue)
+		{
+			return System.Drawing.Color.FromArgb(red, green, blue).ToArgb();
+		}
+		public static int PackColor(int alpha, int red, int green, int blue)
+		{
+			return System.Drawing.Color.FromArgb(alpha, red, green, blue).ToArgb();
+		}
+	}
+}
