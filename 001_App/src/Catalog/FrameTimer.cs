@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using XmlInterfaces;
 namespace App.Catalog {
     public class FrameTimer {
         public const int TicksPerMinute = 60;
