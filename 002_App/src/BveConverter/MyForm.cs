@@ -14,7 +14,7 @@ private ILogger logger;
 private int lineNumber,position;
 private MapScriptWriter writer;
 private System.Collections.Generic.SortedList<string,string> objectNames=new System.Collections.Generic.SortedList<string,string>();
-private System.Collections.Generic.List<Station> stations=new System.Collections.Generic.List<Station>();
+private System.Collections.Generic.List<StationEntry> stations=new System.Collections.Generic.List<StationEntry>();
 private RouteFile[] backgrounds=new RouteFile[256];
 private string startupPath=System.Windows.Forms.Application.StartupPath+Path.DirectorySeparatorChar;
 private TemplateEngine templateEngine=new TemplateEngine();
@@ -51,7 +51,7 @@ dikesRight[i]=new WallState();
 
 public System.Collections.Generic.SortedList<string,string> ObjectNames{get{return objectNames;}}
 
-public System.Collections.Generic.List<Station> Stations{get{return stations;}}
+public System.Collections.Generic.List<StationEntry> Stations{get{return stations;}}
 
 /// <summary>
 /// Empty text returns the default silently; text that fails to parse or falls outside min..max is
@@ -187,7 +187,7 @@ if(text.Length==0)continue;
 // A part starting with ';' becomes a comment; since the line is split on commas first, a comment
 // containing commas is broken into several parts.
 if(text.Substring(0,1)==";")writer.WriteComment(text.Substring(1));
-else if(d.PathHelper.ap(text," ").ToLower()=="with")prefix=d.PathHelper.ar(text," ").TrimStart();
+else if(App.Utilities.PathHelper.SubstringBefore(text," ").ToLower()=="with")prefix=App.Utilities.PathHelper.SubstringAfter(text," ").TrimStart();
 else
 {
 // A leading digit gets a space prepended, so a bare number parses as a command with an empty name,
@@ -239,16 +239,16 @@ string key="Pole"+pole.ToString();objectNames[key+"_0"]=DefaultPath+key+".x";
 
 private void ProcessCommand(SegmentList command)
 {
-switch(command[0].lb)
+switch(command[0].SegmentName)
 {
 
 case"":
-position=(int)ParseValue(command[0].lc[0],0,0,float.MaxValue);
+position=(int)ParseValue(command[0].Arguments[0],0,0,float.MaxValue);
 writer.WritePosition(position);
 break;
 
 case"$sub":
-if(command[1].lb=="="){int slot=ParseValue(command[0].lc[0],0,0,255);templateEngine.SlotValues[slot]=command[1].lc[0];}
+if(command[1].SegmentName=="="){int slot=ParseValue(command[0].Arguments[0],0,0,255);templateEngine.SlotValues[slot]=command[1].Arguments[0];}
 break;
 
 case"route":ProcessRoute(command);break;
@@ -267,14 +267,14 @@ break;
 
 private void ProcessTrain(SegmentList command)
 {
-switch(command[1].lb)
+switch(command[1].SegmentName)
 {
 
 case"folder":case"flange":case"timetable":case"run":
 break;
 
 case"rail":
-runSounds[ParseValue(command[1].lc[0],0,0,runSounds.Length-1)]=ParseValue(command[2].lc[0],0);
+runSounds[ParseValue(command[1].Arguments[0],0,0,runSounds.Length-1)]=ParseValue(command[2].Arguments[0],0);
 break;
 
 default:
@@ -286,11 +286,11 @@ break;
 
 private void ProcessRoute(SegmentList command)
 {
-switch(command[1].lb)
+switch(command[1].SegmentName)
 {
 
 case"gauge":
-writer.WriteGauge(ParseValue(command[1].lc[0],1067,0,int.MaxValue));
+writer.WriteGauge(ParseValue(command[1].Arguments[0],1067,0,int.MaxValue));
 break;
 
 case"comment":
@@ -313,19 +313,19 @@ break;
 
 private void ProcessTexture(SegmentList command)
 {
-switch(command[1].lb)
+switch(command[1].SegmentName)
 {
 
 case"background":
-switch(command[2].lb)
+switch(command[2].SegmentName)
 {
 case"":case"load":
-					int index=ParseValue(command[1].lc[0],0,0,backgrounds.Length-1);
-backgrounds[index]=new RouteFile(command[2].lc[0]);
+					int index=ParseValue(command[1].Arguments[0],0,0,backgrounds.Length-1);
+backgrounds[index]=new RouteFile(command[2].Arguments[0]);
 objectNames["Background"+index.ToString()]=backgrounds[index].OutputPath;
 break;
 case"x":
-backgrounds[ParseValue(command[1].lc[0],0,0,backgrounds.Length-1)].Interval=ParseValue(command[2].lc[0],6,1,int.MaxValue);
+backgrounds[ParseValue(command[1].Arguments[0],0,0,backgrounds.Length-1)].Interval=ParseValue(command[2].Arguments[0],6,1,int.MaxValue);
 break;
 default:
 logger.Log(String.Format("[ERROR] Invalid syntax '{0}' (line {1})",command.Source,lineNumber));
@@ -343,27 +343,27 @@ public RouteFile[] Backgrounds{get{return backgrounds;}}
 
 private void ProcessStructure(SegmentList command)
 {
-if(command[2].lb=="load"||command[2].lb=="")switch(command[1].lb)
+if(command[2].SegmentName=="load"||command[2].SegmentName=="")switch(command[1].SegmentName)
 {
-case"rail":objectNames["Rail"+command[1].lc[0]]=command[2].lc[0];break;
-case"walll":objectNames["WallL"+command[1].lc[0]]=command[2].lc[0];break;
-case"wallr":objectNames["WallR"+command[1].lc[0]]=command[2].lc[0];break;
-case"dikel":objectNames["DikeL"+command[1].lc[0]]=command[2].lc[0];break;
-case"diker":objectNames["DikeR"+command[1].lc[0]]=command[2].lc[0];break;
-case"ground":objectNames["Ground"+command[1].lc[0]]=command[2].lc[0];break;
-case"freeobj":objectNames["Freeobj"+command[1].lc[0]]=command[2].lc[0];break;
-case"formr":objectNames["FormR"+command[1].lc[0]]=command[2].lc[0];break;
-case"forml":objectNames["FormL"+command[1].lc[0]]=command[2].lc[0];break;
-case"formcr":objectNames["FormCR"+command[1].lc[0]]=command[2].lc[0];break;
-case"formcl":objectNames["FormCL"+command[1].lc[0]]=command[2].lc[0];break;
-case"roofr":objectNames["RoofR"+command[1].lc[0]]=command[2].lc[0];break;
-case"roofl":objectNames["RoofL"+command[1].lc[0]]=command[2].lc[0];break;
-case"roofcr":objectNames["RoofCR"+command[1].lc[0]]=command[2].lc[0];break;
-case"roofcl":objectNames["RoofCL"+command[1].lc[0]]=command[2].lc[0];break;
-case"crackr":objectNames["CrackR"+command[1].lc[0]]=command[2].lc[0];break;
-case"crackl":objectNames["CrackL"+command[1].lc[0]]=command[2].lc[0];break;
-case"pole":objectNames["Pole"+command[1].lc[0]+"_"+command[1].lc[1]]=command[2].lc[0];break;
-case"beacon":objectNames["Beacon"+command[1].lc[0]]=command[2].lc[0];break;
+case"rail":objectNames["Rail"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"walll":objectNames["WallL"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"wallr":objectNames["WallR"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"dikel":objectNames["DikeL"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"diker":objectNames["DikeR"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"ground":objectNames["Ground"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"freeobj":objectNames["Freeobj"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"formr":objectNames["FormR"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"forml":objectNames["FormL"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"formcr":objectNames["FormCR"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"formcl":objectNames["FormCL"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"roofr":objectNames["RoofR"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"roofl":objectNames["RoofL"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"roofcr":objectNames["RoofCR"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"roofcl":objectNames["RoofCL"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"crackr":objectNames["CrackR"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"crackl":objectNames["CrackL"+command[1].Arguments[0]]=command[2].Arguments[0];break;
+case"pole":objectNames["Pole"+command[1].Arguments[0]+"_"+command[1].Arguments[1]]=command[2].Arguments[0];break;
+case"beacon":objectNames["Beacon"+command[1].Arguments[0]]=command[2].Arguments[0];break;
 default:
 logger.Log(String.Format("[ERROR] Invalid syntax '{0}' (line {1})",command.Source,lineNumber));
 break;
@@ -379,12 +379,12 @@ private void ProcessSignal(SegmentList command)
 private void ProcessCycle(SegmentList command)
 {
 int index;
-if(command[2].lb=="params" || command[2].lb=="")switch(command[1].lb)
+if(command[2].SegmentName=="params" || command[2].SegmentName=="")switch(command[1].SegmentName)
 {
 case"ground":
-index=ParseValue(command[1].lc[0],0,0,groundCycles.Length-1);
-groundCycles[index]=new string[command[2].lc.Count];
-for(int i=0;i<groundCycles[index].Length;i++)groundCycles[index][i]="Ground"+command[2].lc[i];
+index=ParseValue(command[1].Arguments[0],0,0,groundCycles.Length-1);
+groundCycles[index]=new string[command[2].Arguments.Count];
+for(int i=0;i<groundCycles[index].Length;i++)groundCycles[index][i]="Ground"+command[2].Arguments[i];
 break;
 default:
 logger.Log(String.Format("[ERROR] Invalid syntax '{0}' (line {1})",command.Source,lineNumber));
@@ -397,58 +397,58 @@ private void ProcessTrack(SegmentList command)
 {
 // Commands at or beyond 1,000,000 are dropped.
 if(position>=1000000)return;
-switch(command[1].lb)
+switch(command[1].SegmentName)
 {
 
 case"curve":
-float radius=ParseValue(command[1].lc[0],0f);
+float radius=ParseValue(command[1].Arguments[0],0f);
 // The second value takes the sign of the radius, so its direction always follows the curve.
-writer.WriteCurve(radius,(float)(System.Math.Sign(radius)*System.Math.Abs(ParseValue(command[1].lc[1],0f))));
+writer.WriteCurve(radius,(float)(System.Math.Sign(radius)*System.Math.Abs(ParseValue(command[1].Arguments[1],0f))));
 break;
 
 case"turn":
-writer.WriteTurn(ParseValue(command[1].lc[0],0f,-1f,1f));
+writer.WriteTurn(ParseValue(command[1].Arguments[0],0f,-1f,1f));
 break;
 
 case"pitch":
-writer.WritePitch(ParseValue(command[1].lc[0],0f));
+writer.WritePitch(ParseValue(command[1].Arguments[0],0f));
 break;
 
 case"height":
-writer.WriteTrackPosition("Height",0,-ParseValue(command[1].lc[0],0f));
+writer.WriteTrackPosition("Height",0,-ParseValue(command[1].Arguments[0],0f));
 break;
 
 case"brightness":
-writer.WriteCabBrighten(ParseValue(command[1].lc[0],1f,0f,255f));
+writer.WriteCabBrighten(ParseValue(command[1].Arguments[0],1f,0f,255f));
 break;
 
 case"transponder":
 case"tr":
-if(!ParseValue(command[1].lc[2],false))PutStructure("Beacon"+command[1].lc[0],0,0,0,0);
+if(!ParseValue(command[1].Arguments[2],false))PutStructure("Beacon"+command[1].Arguments[0],0,0,0,0);
 break;
 
 case"beacon":
-PutStructure("Beacon"+command[1].lc[1],0,0,0,0);
+PutStructure("Beacon"+command[1].Arguments[1],0,0,0,0);
 break;
 
 case"sigf":
-{float x=ParseValue(command[1].lc[2],0f),y=ParseValue(command[1].lc[3],0f);
+{float x=ParseValue(command[1].Arguments[2],0f),y=ParseValue(command[1].Arguments[3],0f);
 if(y<0){PutStructure("SigPole",0,x,0,0);}
 break;}
 
 case"signal":case"sig":
-{float x=ParseValue(command[1].lc[2],0f),y=ParseValue(command[1].lc[3],0f);
+{float x=ParseValue(command[1].Arguments[2],0f),y=ParseValue(command[1].Arguments[3],0f);
 // A pole is placed only for a negative y and a non-zero x; sigf skips the x check.
 if(y<0&&x!=0){PutStructure("SigPole",0,x,0,0);}
 break;}
 
 case"relay":
-{float x=ParseValue(command[1].lc[0],0f),y=ParseValue(command[1].lc[1],0f);
+{float x=ParseValue(command[1].Arguments[0],0f),y=ParseValue(command[1].Arguments[1],0f);
 if(y<0&&x!=0){PutStructure("SigPole",0,x,0,0);}
 break;}
 
 case"limit":
-{int speed=ParseValue(command[1].lc[0],0,0,int.MaxValue),side=ParseValue(command[1].lc[1],0,-1,1),course=ParseValue(command[1].lc[2],0,-1,1)+1;
+{int speed=ParseValue(command[1].Arguments[0],0,0,int.MaxValue),side=ParseValue(command[1].Arguments[1],0,-1,1),course=ParseValue(command[1].Arguments[2],0,-1,1)+1;
 string[] suffixes={"L","","R"};
 // A side of 0 places nothing, not even the pole.
 if(side==0)break;
@@ -464,25 +464,25 @@ PutStructure("SpeedlimPole",0,x,0,0);
 break;}
 
 case"sta":
-stations.Add(new Station(command[1].lc[0],ParseTime(command[1].lc[1]),ParseTime(command[1].lc[2]),1000*ParseValue(command[1].lc[8],30),ParseValue(command[1].lc[4],1,-1,1)));
+stations.Add(new StationEntry(command[1].Arguments[0],ParseTime(command[1].Arguments[1]),ParseTime(command[1].Arguments[2]),1000*ParseValue(command[1].Arguments[8],30),ParseValue(command[1].Arguments[4],1,-1,1)));
 break;
 
 case"stop":
-writer.WriteStationPut(stations.Count-1,-ParseValue(command[1].lc[1],5),ParseValue(command[1].lc[2],5));
+writer.WriteStationPut(stations.Count-1,-ParseValue(command[1].Arguments[1],5),ParseValue(command[1].Arguments[2],5));
 break;
 
 case"rail":case"railstart":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
 var rail=rails[index];
 var previous=rail.Clone();
 rail.Active=true;
-if(command[1].lc[3].Length!=0){rail.RailType=ParseValue(command[1].lc[3],0);}
+if(command[1].Arguments[3].Length!=0){rail.RailType=ParseValue(command[1].Arguments[3],0);}
 // A repeater is begun only when the rail becomes active or its type changes, so repeating the same
 // command does not restart it.
 if(!previous.Active||rail.RailType!=previous.RailType)writer.WriteRepeaterBegin0("Rail"+index.ToString(),"Rail"+rail.RailType.ToString(),index);
 bool moved=false;
-if(command[1].lc[2].Length!=0){rail.Pitch=ParseValue(command[1].lc[2],0f);moved=true;}
-if(command[1].lc[1].Length!=0){rail.Elevation=ParseValue(command[1].lc[1],0f);moved=true;}
+if(command[1].Arguments[2].Length!=0){rail.Pitch=ParseValue(command[1].Arguments[2],0f);moved=true;}
+if(command[1].Arguments[1].Length!=0){rail.Elevation=ParseValue(command[1].Arguments[1],0f);moved=true;}
 if(moved)
 {
 // The old block is re-written 25 m before the new position so the change ramps over one 25 m block
@@ -516,22 +516,22 @@ if(dikesRight[index].Present)writer.WriteRepeaterBegin0("DikeR"+index.ToString()
 break;}
 
 case"railtype":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
 var rail=rails[index];
 rail.Active=true;
-rail.RailType=ParseValue(command[1].lc[1],0);
+rail.RailType=ParseValue(command[1].Arguments[1],0);
 writer.WriteRepeaterBegin0("Rail"+index.ToString(),"Rail"+rail.RailType.ToString(),index);
-if(index==0)writer.WriteRollingNoise(runSounds[ParseValue(command[1].lc[1],0,0,runSounds.Length-1)]);
+if(index==0)writer.WriteRollingNoise(runSounds[ParseValue(command[1].Arguments[1],0,0,runSounds.Length-1)]);
 break;}
 
 case"railend":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
 var rail=rails[index];
 // The clone keeps the state from before this command for the ramp and the active check below.
 var previous=rail.Clone();
 rail.Active=false;
-if(command[1].lc[1].Length!=0){rail.Elevation=ParseValue(command[1].lc[1],0f);}
-if(command[1].lc[2].Length!=0){rail.Pitch=ParseValue(command[1].lc[2],0f);}
+if(command[1].Arguments[1].Length!=0){rail.Elevation=ParseValue(command[1].Arguments[1],0f);}
+if(command[1].Arguments[2].Length!=0){rail.Pitch=ParseValue(command[1].Arguments[2],0f);}
 if(previous.LastBlock>=0&previous.LastBlock<position-25)
 {
 writer.WritePosition(position-25);
@@ -550,48 +550,48 @@ if(dikesRight[index].Present)writer.WriteRepeaterEnd("DikeR"+index.ToString());
 break;}
 
 case"wall":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
-int direction=ParseValue(command[1].lc[1],0,-1,1);
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
+int direction=ParseValue(command[1].Arguments[1],0,-1,1);
 // Direction -1 sets only the left side, 1 only the right, 0 both.
-if(direction<=0){wallsLeft[index].Present=true;wallsLeft[index].Style=ParseValue(command[1].lc[2],0);if(rails[index].Active)
+if(direction<=0){wallsLeft[index].Present=true;wallsLeft[index].Style=ParseValue(command[1].Arguments[2],0);if(rails[index].Active)
 writer.WriteRepeaterBegin0("WallL"+index.ToString(),"WallL"+wallsLeft[index].Style,index);}
 if(direction<0)break;
-wallsRight[index].Present=true;wallsRight[index].Style=ParseValue(command[1].lc[2],0);if(rails[index].Active)
+wallsRight[index].Present=true;wallsRight[index].Style=ParseValue(command[1].Arguments[2],0);if(rails[index].Active)
 writer.WriteRepeaterBegin0("WallR"+index.ToString(),"WallR"+wallsRight[index].Style,index);
 break;}
 
 case"wallend":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
 // Present is cleared even on an inactive rail, so a later railstart will not reopen it.
 if(rails[index].Active&&wallsLeft[index].Present)writer.WriteRepeaterEnd("WallL"+index.ToString());wallsLeft[index].Present=false;
 if(rails[index].Active&&wallsRight[index].Present)writer.WriteRepeaterEnd("WallR"+index.ToString());wallsRight[index].Present=false;
 break;}
 
 case"dike":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
-int direction=ParseValue(command[1].lc[1],0,-1,1);
-if(direction<=0){dikesLeft[index].Present=true;dikesLeft[index].Style=ParseValue(command[1].lc[2],0);if(rails[index].Active)
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
+int direction=ParseValue(command[1].Arguments[1],0,-1,1);
+if(direction<=0){dikesLeft[index].Present=true;dikesLeft[index].Style=ParseValue(command[1].Arguments[2],0);if(rails[index].Active)
 writer.WriteRepeaterBegin0("DikeL"+index.ToString(),"DikeL"+dikesLeft[index].Style,index);}
 if(direction<0)break;
-dikesRight[index].Present=true;dikesRight[index].Style=ParseValue(command[1].lc[2],0);if(rails[index].Active)
+dikesRight[index].Present=true;dikesRight[index].Style=ParseValue(command[1].Arguments[2],0);if(rails[index].Active)
 writer.WriteRepeaterBegin0("DikeR"+index.ToString(),"DikeR"+dikesRight[index].Style,index);
 break;}
 
 case"dikeend":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
 if(rails[index].Active&&dikesLeft[index].Present)writer.WriteRepeaterEnd("DikeL"+index.ToString());dikesLeft[index].Present=false;
 if(rails[index].Active&&dikesRight[index].Present)writer.WriteRepeaterEnd("DikeR"+index.ToString());dikesRight[index].Present=false;
 break;}
 
 case"pole":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
 var pole=poles[index];
 pole.Position=position;
-if(command[1].lc[1].Length!=0){pole.Number=ParseValue(command[1].lc[1],0);}
+if(command[1].Arguments[1].Length!=0){pole.Number=ParseValue(command[1].Arguments[1],0);}
 // A type of -1 is clamped to 0.
-if(command[1].lc[2].Length!=0){pole.Type=System.Math.Max(ParseValue(command[1].lc[2],0,-1,3),0);}
-if(command[1].lc[4].Length!=0){pole.SubNumber=ParseValue(command[1].lc[4],0);}
-if(command[1].lc[3].Length!=0){pole.Spacing=ParseValue(command[1].lc[3],50,25,50);}
+if(command[1].Arguments[2].Length!=0){pole.Type=System.Math.Max(ParseValue(command[1].Arguments[2],0,-1,3),0);}
+if(command[1].Arguments[4].Length!=0){pole.SubNumber=ParseValue(command[1].Arguments[4],0);}
+if(command[1].Arguments[3].Length!=0){pole.Spacing=ParseValue(command[1].Arguments[3],50,25,50);}
 pole.Rotation=0;
 pole.Offset=0;
 // A non-zero number shifts the pole by -3.8 per type; for number 0 only type 1 turns it 180
@@ -607,7 +607,7 @@ writer.WritePosition(position);
 break;}
 
 case"poleend":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1);
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1);
 var pole=poles[index];
 if(!pole.Erected)break;
 writer.WriteRepeaterEnd("Pole"+index.ToString());
@@ -615,16 +615,16 @@ pole.Erected=false;
 break;}
 
 case"form":
-{int index=ParseValue(command[1].lc[0],0,0,MaxRails-1),other,side;
-switch(command[1].lc[1].ToLower())
+{int index=ParseValue(command[1].Arguments[0],0,0,MaxRails-1),other,side;
+switch(command[1].Arguments[1].ToLower())
 {
 case"l":side=-1;other=0;break;
 case"r":side=1;other=0;break;
 // A numeric second value names another rail, and the side follows which one sits higher; equal
 // heights give side 0, treated as right.
-default:other=ParseValue(command[1].lc[1],1,1,MaxRails-1);side=System.Math.Sign(rails[other].Elevation-rails[index].Elevation);break;
+default:other=ParseValue(command[1].Arguments[1],1,1,MaxRails-1);side=System.Math.Sign(rails[other].Elevation-rails[index].Elevation);break;
 }
-int form=ParseValue(command[1].lc[3],0);
+int form=ParseValue(command[1].Arguments[3],0);
 string name=(side>=0?"FormR":"FormL")+form;
 writer.WriteStructurePut0(name,index);
 name=(side>=0?"FormCR":"FormCL")+form;
@@ -634,7 +634,7 @@ if(other!=0)
 name=(side>=0?"FormL":"FormR")+form;
 writer.WriteStructurePut0(name,other);
 }
-int roof=ParseValue(command[1].lc[2],0);if(roof==0)break;
+int roof=ParseValue(command[1].Arguments[2],0);if(roof==0)break;
 name=(side>=0?"RoofR":"RoofL")+roof;
 writer.WriteStructurePut0(name,index);
 name=(side>=0?"RoofCR":"RoofCL")+roof;
@@ -645,26 +645,26 @@ writer.WriteStructurePut0(name,other);
 break;}
 
 case"crack":
-{int first=ParseValue(command[1].lc[0],0,0,MaxRails-1),second=ParseValue(command[1].lc[1],1,1,MaxRails-1);
+{int first=ParseValue(command[1].Arguments[0],0,0,MaxRails-1),second=ParseValue(command[1].Arguments[1],1,1,MaxRails-1);
 // The crack object is the left one when the second rail lies lower than the first.
-string name=(rails[second].Elevation<rails[first].Elevation?"CrackL":"CrackR")+ParseValue(command[1].lc[2],0);
+string name=(rails[second].Elevation<rails[first].Elevation?"CrackL":"CrackR")+ParseValue(command[1].Arguments[2],0);
 writer.WriteStructureBetween(name,first,second);
 break;}
 
 case"ground":
-var cycle=groundCycles[ParseValue(command[1].lc[0],0,0,groundCycles.Length-1)];
+var cycle=groundCycles[ParseValue(command[1].Arguments[0],0,0,groundCycles.Length-1)];
  var queue = new Queue<string>();
  foreach(string item in cycle)queue.Enqueue(item);
  writer.WriteRepeaterBeginWithQueue("Gruond", queue, "Height");
 break;
 
 case"freeobj":
-int railIndex=ParseValue(command[1].lc[0],0,-1,MaxRails-1);
- PutStructure("Freeobj"+ParseValue(command[1].lc[1],0),railIndex,ParseValue(command[1].lc[2],0f),ParseValue(command[1].lc[3],0f),ParseValue(command[1].lc[4],0f));
+int railIndex=ParseValue(command[1].Arguments[0],0,-1,MaxRails-1);
+ PutStructure("Freeobj"+ParseValue(command[1].Arguments[1],0),railIndex,ParseValue(command[1].Arguments[2],0f),ParseValue(command[1].Arguments[3],0f),ParseValue(command[1].Arguments[4],0f));
 break;
 
 case"back":case"background":case"bg":
-writer.WriteBackgroundChange("Background"+command[1].lc[0]);
+writer.WriteBackgroundChange("Background"+command[1].Arguments[0]);
 break;
 
 case"accuracy":case"adhesion":case"fog":case"section":case"announce":case"doppler":case"marker":case"pattern":case"pretrain":
@@ -753,6 +753,67 @@ public int SubNumber{get{return subNumber;}set{subNumber=value;}}
 public int Spacing{get{return spacing;}set{spacing=value;}}
 public float Offset{get{return offset;}set{offset=value;}}
 public float Rotation{get{return rotation;}set{rotation=value;}}
+}
+}
+/// <summary>
+/// The main window: the output folder, a button that converts a route into Map.txt and
+/// Station.txt there, and the log of what the conversion did.
+/// </summary>
+public class MyForm:System.Windows.Forms.Form,ILogger
+{
+private System.Windows.Forms.TextBox outputFolder=new System.Windows.Forms.TextBox();
+private System.Windows.Forms.TextBox logBox=new System.Windows.Forms.TextBox();
+
+public MyForm()
+{
+Text="Route converter";
+ClientSize=new System.Drawing.Size(640,480);
+logBox.Multiline=true;
+logBox.ReadOnly=true;
+logBox.ScrollBars=System.Windows.Forms.ScrollBars.Vertical;
+logBox.Dock=System.Windows.Forms.DockStyle.Fill;
+outputFolder.Text=Path.Combine(Environment.CurrentDirectory,"output");
+outputFolder.Width=400;
+System.Windows.Forms.Button routeButton=new System.Windows.Forms.Button();
+routeButton.Text="Route...";
+routeButton.Click+=RouteButtonClick;
+System.Windows.Forms.FlowLayoutPanel bar=new System.Windows.Forms.FlowLayoutPanel();
+bar.Dock=System.Windows.Forms.DockStyle.Top;
+bar.AutoSize=true;
+System.Windows.Forms.Label label=new System.Windows.Forms.Label();
+label.Text="Output folder";
+label.AutoSize=true;
+bar.Controls.Add(label);
+bar.Controls.Add(outputFolder);
+bar.Controls.Add(routeButton);
+Controls.Add(logBox);
+Controls.Add(bar);
+}
+
+public void Log(string text)
+{
+logBox.AppendText(text+"\r\n");
+}
+
+private void RouteButtonClick(object sender,EventArgs e)
+{
+using(System.Windows.Forms.OpenFileDialog dialog=new System.Windows.Forms.OpenFileDialog())
+{
+dialog.Filter="Route files (*.csv;*.txt)|*.csv;*.txt|All files (*.*)|*.*";
+if(dialog.ShowDialog(this)==System.Windows.Forms.DialogResult.OK)ConvertRoute(dialog.FileName,outputFolder.Text);
+}
+}
+
+internal void ConvertRoute(string route,string folder)
+{
+try{
+Directory.CreateDirectory(folder);
+RouteReader reader=new RouteReader(this);
+reader.ConvertRoute(route,Path.Combine(folder,"Map.txt"));
+StationListWriter.WriteStationList(this,reader.Stations,Path.Combine(folder,"Station.txt"));
+}catch(System.Exception ex){
+Log("[ERROR] "+ex.Message);
+}
 }
 }
 }
