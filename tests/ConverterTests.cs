@@ -16,15 +16,18 @@ namespace Tests
         {
             Lines.Add(text);
         }
+
+        /// <summary>
+        /// The text of the main window's log box.
+        /// </summary>
+        public static string WindowLog(MyForm form)
+        {
+            return form.Controls.OfType<TextBox>().Single(box => box.Multiline).Text;
+        }
     }
 
     public class RouteConversionTests
     {
-        private static string FormLog(MyForm form)
-        {
-            return form.Controls.OfType<TextBox>().Single(box => box.Multiline).Text;
-        }
-
         /// <summary>
         /// Converts the route through a RouteReader and gives the map script without its first line.
         /// </summary>
@@ -66,7 +69,7 @@ namespace Tests
                     "137;", "125;", "StructurePut(Freeobj4,1,2,1,12,90);", "137;",
                     "200;", "175;", "TrackPosition(1,3.8,0);", "200;", "TrackPosition(1,3.8,0);", "RepeaterEnd(Rail1);",
                 }, File.ReadAllLines(Path.Combine(output, "Map.txt")));
-                Assert.Contains("[ERROR] Invalid syntax 'Nonsense' (line 7)", FormLog(form));
+                Assert.Contains("[ERROR] Invalid syntax 'Nonsense' (line 7)", ListLogger.WindowLog(form));
                 Assert.True(File.Exists(Path.Combine(output, "Station.txt")));
             }
         }
@@ -79,7 +82,7 @@ namespace Tests
             {
                 form.ConvertRoute(folder.File("missing.csv"), folder.FullPath);
 
-                Assert.StartsWith("[ERROR] ", FormLog(form).Split('\n').Last(line => line.Trim().Length > 0));
+                Assert.StartsWith("[ERROR] ", ListLogger.WindowLog(form).Split('\n').Last(line => line.Trim().Length > 0));
                 Assert.False(File.Exists(folder.File("Map.txt")));
             }
         }

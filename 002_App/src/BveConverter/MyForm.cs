@@ -757,7 +757,8 @@ public float Rotation{get{return rotation;}set{rotation=value;}}
 }
 /// <summary>
 /// The main window: the output folder, a button that converts a route into Map.txt and
-/// Station.txt there, and the log of what the conversion did.
+/// Station.txt there, one that converts structure files into .x meshes with PNG textures, and
+/// the log of what the conversions did.
 /// </summary>
 public class MyForm:System.Windows.Forms.Form,ILogger
 {
@@ -773,10 +774,13 @@ logBox.ReadOnly=true;
 logBox.ScrollBars=System.Windows.Forms.ScrollBars.Vertical;
 logBox.Dock=System.Windows.Forms.DockStyle.Fill;
 outputFolder.Text=Path.Combine(Environment.CurrentDirectory,"output");
-outputFolder.Width=400;
+outputFolder.Width=320;
 System.Windows.Forms.Button routeButton=new System.Windows.Forms.Button();
 routeButton.Text="Route...";
 routeButton.Click+=RouteButtonClick;
+System.Windows.Forms.Button structuresButton=new System.Windows.Forms.Button();
+structuresButton.Text="Structures...";
+structuresButton.Click+=StructuresButtonClick;
 System.Windows.Forms.FlowLayoutPanel bar=new System.Windows.Forms.FlowLayoutPanel();
 bar.Dock=System.Windows.Forms.DockStyle.Top;
 bar.AutoSize=true;
@@ -786,6 +790,7 @@ label.AutoSize=true;
 bar.Controls.Add(label);
 bar.Controls.Add(outputFolder);
 bar.Controls.Add(routeButton);
+bar.Controls.Add(structuresButton);
 Controls.Add(logBox);
 Controls.Add(bar);
 }
@@ -801,6 +806,28 @@ using(System.Windows.Forms.OpenFileDialog dialog=new System.Windows.Forms.OpenFi
 {
 dialog.Filter="Route files (*.csv;*.txt)|*.csv;*.txt|All files (*.*)|*.*";
 if(dialog.ShowDialog(this)==System.Windows.Forms.DialogResult.OK)ConvertRoute(dialog.FileName,outputFolder.Text);
+}
+}
+
+private void StructuresButtonClick(object sender,EventArgs e)
+{
+using(System.Windows.Forms.OpenFileDialog dialog=new System.Windows.Forms.OpenFileDialog())
+{
+dialog.Multiselect=true;
+dialog.Filter="Structure files (*.csv;*.x)|*.csv;*.x|All files (*.*)|*.*";
+if(dialog.ShowDialog(this)==System.Windows.Forms.DialogResult.OK)ConvertStructures(dialog.FileNames,outputFolder.Text);
+}
+}
+
+internal void ConvertStructures(string[] files,string folder)
+{
+foreach(string file in files)
+{
+try{
+new App.Meshes.RailwayParser(file,this).Convert(App.Meshes.ParseMode.tgText,folder);
+}catch(System.Exception ex){
+Log("[ERROR] "+file+": "+ex.Message);
+}
 }
 }
 

@@ -3,33 +3,34 @@ using System;
 namespace App.Meshes
 {
 	/// <summary>
-	/// Static helpers that build shapes on an n mesh by calling its ci, cj, ck, cq and cr members.
+	/// Static helpers that build shapes on a MeshExporter: vertices, faces, two-sided faces, rotations
+	/// and smooth normals.
 	/// </summary>
 	public class MeshBuilder
 	{
 		public MeshBuilder()
 		{}
 
-		public static int AddPolygon(ref n mesh, params int[] indices)
+		public static int AddPolygon(ref MeshExporter mesh, params int[] indices)
 		{
 			// Indices are narrowed to short, so values above 32767 do not keep their value.
 			short[] shortIndices = new short[indices.Length];
 			for(int i = 0; i < indices.Length; i++)
 				shortIndices[i] = (short)indices[i];
-			mesh.cj(shortIndices);
+			mesh.AddFaceIndices(shortIndices);
 			return 0;
 		}
 
-		public static int AddPolygonInverted(ref n mesh, params int[] indices)
+		public static int AddPolygonInverted(ref MeshExporter mesh, params int[] indices)
 		{
 			short[] shortIndices = new short[indices.Length];
 			for(int i = 0; i < indices.Length; i++)
 				shortIndices[i] = (short)indices[i];
-			mesh.ck(shortIndices);
+			mesh.AddDoubleSidedFace(shortIndices);
 			return 0;
 		}
 
-		public static void AddBox(ref n mesh, float width, float height, float depth)
+		public static void AddBox(ref MeshExporter mesh, float width, float height, float depth)
 		{
 			// A zero height or depth falls back to width, so AddBox(m, 2, 0, 0) gives a cube with
 			// corners at plus or minus 2 on every axis.
@@ -38,14 +39,14 @@ namespace App.Meshes
 			if(depth == 0)
 				depth = width;
 
-			mesh.ci(width, height, -depth);
-			mesh.ci(width, -height, -depth);
-			mesh.ci(-width, -height, -depth);
-			mesh.ci(-width, height, -depth);
-			mesh.ci(width, height, depth);
-			mesh.ci(width, -height, depth);
-			mesh.ci(-width, -height, depth);
-			mesh.ci(-width, height, depth);
+			mesh.AddVertex(width, height, -depth);
+			mesh.AddVertex(width, -height, -depth);
+			mesh.AddVertex(-width, -height, -depth);
+			mesh.AddVertex(-width, height, -depth);
+			mesh.AddVertex(width, height, depth);
+			mesh.AddVertex(width, -height, depth);
+			mesh.AddVertex(-width, -height, depth);
+			mesh.AddVertex(-width, height, depth);
 
 			AddPolygon(ref mesh, 0, 1, 2, 3);
 			AddPolygon(ref mesh, 3, 2, 6, 7);
@@ -55,7 +56,7 @@ namespace App.Meshes
 			AddPolygon(ref mesh, 1, 5, 6, 2);
 		}
 
-		public static void AddCylinder(ref n mesh, int sides, float topRadius, float bottomRadius, float height)
+		public static void AddCylinder(ref MeshExporter mesh, int sides, float topRadius, float bottomRadius, float height)
 		{
 			// Three or fewer sides become 6; four and above are kept as given.
 			sides = sides <= 3 ? 6 : sides;
@@ -77,8 +78,8 @@ namespace App.Meshes
 				cosAngle = (float)Math.Cos(((float)i / (float)sides) * 2 * Math.PI);
 				sinAngle = (float)Math.Sin(((float)i / (float)sides) * 2 * Math.PI);
 
-				mesh.ci(top * cosAngle, height / 2, top * sinAngle);
-				mesh.ci(bottom * cosAngle, -height / 2, bottom * sinAngle);
+				mesh.AddVertex(top * cosAngle, height / 2, top * sinAngle);
+				mesh.AddVertex(bottom * cosAngle, -height / 2, bottom * sinAngle);
 			}
 
 			for(int i = 0; i < sides; i++)
@@ -86,7 +87,7 @@ namespace App.Meshes
 				// next wraps the last side back to 0 so the ring of side quads closes.
 				short next = (short)((i + 1) % (short)sides);
 				short[] indices = new short[] {(short)((2 * i) + 1), (short)(2 * i), (short)(2 * next), (short)((2 * next) + 1)};
-				mesh.cj(indices);
+				mesh.AddFaceIndices(indices);
 			}
 
 			if(topRadius > 0)
@@ -98,7 +99,7 @@ namespace App.Meshes
 				for(short i = (short)(sides - 1); i > 0 ; i--)
 					indices[i] = (short)(2 * i);
 				Array.Reverse(indices);
-				mesh.cj(indices);
+				mesh.AddFaceIndices(indices);
 			}
 
 			if(bottomRadius > 0)
@@ -106,19 +107,19 @@ namespace App.Meshes
 				short[] indices = new short[sides];
 				for(short i = (short)0; i < sides; i++)
 					indices[i] = (short)((2 * i) + 1);
-				mesh.cj(indices);
+				mesh.AddFaceIndices(indices);
 			}
 
-			mesh.cr(true);
+			mesh.ComputeNormals(true);
 		}
 
-		public static void AddSpan(ref n mesh, float value1, float value2, float value3, float length)
+		public static void AddSpan(ref MeshExporter mesh, float value1, float value2, float value3, float length)
 		{
 			// A zero length adds nothing to the mesh.
 			if(length == 0)
 				return;
 
-			mesh.cq(value1, value2, value3, length);
+			mesh.RotateVertices(value1, value2, value3, length);
 		}
 
 		public static int PackColor(int red, int green, int blue)

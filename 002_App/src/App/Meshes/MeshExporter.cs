@@ -77,12 +77,11 @@ namespace App.Meshes
             normalIndices.Add(normalIndexGroup);
 
             //Recalulate normals
-            if ((((this.layer >= 1) 
+            if ((((this.layer >= 0) 
                         && (this.normals[this.layer].Count == 0))))
             {
                 // Runs before layer is incremented, so it fills flat normals for the group that
-                // was current until this call. It applies only when that group is not the first
-                // one.
+                // was current until this call.
                 this.ComputeNormals(false);
             }
 

@@ -166,7 +166,7 @@ namespace App.Meshes
                     case "loadtexture":
                         // The texture path is resolved against the script's directory. A missing
                         // file is skipped without any message.
-                        string texture = Path.GetDirectoryName(ipath) + '\\' + args[1].Trim();
+                        string texture = Path.Combine(Path.GetDirectoryName(ipath), args[1].Trim());
                         if (File.Exists(texture)) mesh.SetTexture(texture);
                         break;
                     case "settexturecoordinates":
