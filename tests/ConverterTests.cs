@@ -6,6 +6,9 @@ using App.Templating;
 using BveConverter;
 using Xunit;
 
+// The main window is made by several test classes; Windows Forms under Mono wants one thread at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     internal sealed class ListLogger : ILogger
