@@ -55,6 +55,12 @@ namespace Tests
             return new BinaryReader(data.Lock());
         }
 
+        public static float[] FaceColour(XFileData material)
+        {
+            BinaryReader reader = Reader(material);
+            return new[] { reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle() };
+        }
+
         public static string TextureName(XFileData material)
         {
             return new StreamReader(Child(material, XFileGuid.TextureFilename).Lock()).ReadToEnd().TrimEnd('\0');
@@ -114,8 +120,7 @@ namespace Tests
                 Assert.Equal(new[] { 0, 0 }.Concat(Enumerable.Repeat(1, 14)), mesh.FaceMaterials);
 
                 Assert.Equal(2, mesh.Materials.Count);
-                BinaryReader red = WrittenMesh.Reader(mesh.Materials[0]);
-                Assert.Equal(new[] { 1f, 0f, 0f, 1f }, new[] { red.ReadSingle(), red.ReadSingle(), red.ReadSingle(), red.ReadSingle() });
+                Assert.Equal(new[] { 1f, 0f, 0f, 1f }, WrittenMesh.FaceColour(mesh.Materials[0]));
                 Assert.Equal("wood.png", WrittenMesh.TextureName(mesh.Materials[0]));
                 Assert.Equal(0, mesh.Materials[1].NumberChildren);
                 Assert.True(File.Exists(Path.Combine(output, "wood.png")));
@@ -254,8 +259,7 @@ namespace Tests
                 WrittenMesh mesh = new WrittenMesh(folder.File("plate.x"));
                 Assert.Equal(new[] { new[] { 1f, 2f, 0f }, new[] { 3f, 0f, 4f }, new[] { 5f, 6f, 7f }, new[] { 8f, 9f, 10f } }, mesh.Vertices);
                 Assert.Equal(new[] { new[] { 0, 1, 2 }, new[] { 0, 2, 3 } }, mesh.Faces);
-                BinaryReader green = WrittenMesh.Reader(mesh.Materials[0]);
-                Assert.Equal(new[] { 0f, 1f, 0f, 1f }, new[] { green.ReadSingle(), green.ReadSingle(), green.ReadSingle(), green.ReadSingle() });
+                Assert.Equal(new[] { 0f, 1f, 0f, 1f }, WrittenMesh.FaceColour(mesh.Materials[0]));
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
 
 namespace BveConverter
 {
@@ -16,7 +15,7 @@ namespace BveConverter
 
         public MapScriptWriter(string outputPath)
         {
-            writer = new StreamWriter(outputPath, false, new UTF8Encoding(false));
+            writer = new StreamWriter(outputPath);
             writer.WriteLine("brasarel map 0.02");
         }
 
