@@ -102,8 +102,11 @@ namespace Tests
             buffer.Fill(7);
             Assert.Equal(7, buffer.Output);
 
-            // Below one slot's length the buffer still holds one value.
+            // Shortened to below its index, the buffer starts again empty; below one slot's length it
+            // still holds one value.
+            buffer.Push(8, 5);
             buffer.SetDelay(10);
+            Assert.Equal(0, buffer.Output);
             buffer.Push(5, 1);
             Assert.Equal(5, buffer.Output);
         }

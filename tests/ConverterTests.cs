@@ -58,7 +58,9 @@ namespace Tests
                     "50, .Curve(-600; 105)\n" +
                     "137, .FreeObj(1; $Sub(0); 2; 1; 90)\n" +
                     "Nonsense\n" +
-                    "200, .RailEnd(1)\n");
+                    "200, .RailEnd(1)\n" +
+                    "Structure.Rail(2).Load(rail2.csv)\n" +
+                    "Texture.Background(0) sky.png\n");
                 string output = Path.Combine(folder.FullPath, "output");
 
                 form.ConvertRoute(folder.File("route.csv"), output);
@@ -74,6 +76,13 @@ namespace Tests
                 }, File.ReadAllLines(Path.Combine(output, "Map.txt")));
                 Assert.Contains("[ERROR] Invalid syntax 'Nonsense' (line 7)", ListLogger.WindowLog(form));
                 Assert.True(File.Exists(Path.Combine(output, "Station.txt")));
+
+                string[] structures = File.ReadAllLines(Path.Combine(output, "Structure.txt"));
+                Assert.Equal("brasarel structure list 0.02", structures[0]);
+                Assert.Contains("Rail2,rail2.csv", structures);
+                Assert.Contains("Background0,sky.png", structures);
+                Assert.Contains("SpeedlimEnd," + RouteReader.DefaultPath + "SpeedlimEnd.x", structures);
+                Assert.Contains("Create structure list " + Path.Combine(output, "Structure.txt"), ListLogger.WindowLog(form));
             }
         }
 

@@ -101,6 +101,7 @@ namespace Tests
                     "AddFace, 0, 1, 2, 3\n" +
                     "SetColor, 255, 0, 0\n" +
                     "LoadTexture, wood.bmp\n" +
+                    "SetDecalTransparentColor, 255, 0, 0\n" +
                     "CreateMeshBuilder\n" +
                     "Cube, 1, 2, 3\n" +
                     "AddFace2, 0, 1, 2\n" +
@@ -123,7 +124,11 @@ namespace Tests
                 Assert.Equal(new[] { 1f, 0f, 0f, 1f }, WrittenMesh.FaceColour(mesh.Materials[0]));
                 Assert.Equal("wood.png", WrittenMesh.TextureName(mesh.Materials[0]));
                 Assert.Equal(0, mesh.Materials[1].NumberChildren);
-                Assert.True(File.Exists(Path.Combine(output, "wood.png")));
+                using (Bitmap png = new Bitmap(Path.Combine(output, "wood.png")))
+                {
+                    Assert.Equal(Color.Black.ToArgb(), png.GetPixel(0, 0).ToArgb());
+                    Assert.Equal(0, png.GetPixel(1, 0).A);
+                }
 
                 Assert.Equal(mesh.Faces.Length, mesh.NormalFaces.Length);
                 Assert.All(mesh.NormalFaces.SelectMany(face => face), index => Assert.InRange(index, 0, mesh.Normals.Length - 1));
@@ -138,7 +143,8 @@ namespace Tests
             using (TempFolder folder = new TempFolder())
             using (MyForm form = new MyForm())
             {
-                WriteTexture(folder.File("sign.bmp"));
+                Directory.CreateDirectory(folder.File("tex"));
+                WriteTexture(folder.File("tex/sign.bmp"));
                 File.WriteAllText(folder.File("sign.x"),
                     "xof 0303txt 0032\n" +
                     "template Vector {\n <3D82AB5E-62DA-11cf-AB39-0020AF71E433>\n FLOAT x;\n FLOAT y;\n FLOAT z;\n}\n" +
@@ -146,17 +152,17 @@ namespace Tests
                     "Mesh sign {\n 3;\n 0.0;0.0;0.0;, 1.0;0.0;0.0;, 0.0;1.0;0.0;;\n 1;\n 3;0,1,2;;\n" +
                     " MeshMaterialList {\n  1; 1; 0;;\n" +
                     "  Material {\n   1.0;1.0;1.0;1.0;;\n   5.0;\n   0.0;0.0;0.0;;\n   0.0;0.0;0.0;;\n" +
-                    "   TextureFilename { \"sign.bmp\"; }\n  }\n }\n}\n");
+                    "   TextureFilename { \"tex/sign.bmp\"; }\n  }\n }\n}\n");
                 string output = Path.Combine(folder.FullPath, "output");
 
                 form.ConvertStructures(new[] { folder.File("sign.x") }, output);
 
                 WrittenMesh mesh = new WrittenMesh(Path.Combine(output, "sign.x"));
                 Assert.Equal(new[] { new[] { 0, 1, 2 } }, mesh.Faces);
-                Assert.Equal("sign.png", WrittenMesh.TextureName(mesh.Materials[0]));
-                using (Bitmap png = new Bitmap(Path.Combine(output, "sign.png")))
+                Assert.Equal("tex/sign.png", WrittenMesh.TextureName(mesh.Materials[0]));
+                using (Bitmap png = new Bitmap(Path.Combine(output, "tex", "sign.png")))
                 {
-                    // Mono's MakeTransparent paints the black key white, so only the red pixel is checked.
+                    Assert.Equal(0, png.GetPixel(0, 0).A);
                     Assert.Equal(Color.Red.ToArgb(), png.GetPixel(1, 0).ToArgb());
                 }
             }

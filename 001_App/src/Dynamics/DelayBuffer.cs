@@ -19,9 +19,10 @@ namespace App.Dynamics
 
 		public void Allocate()
 		{
-			// Resizing drops all stored values, which become 0 until refilled. The index is not
-			// reset.
+			// Resizing drops all stored values, which become 0 until refilled, and starts the index
+			// at 0.
 			buffer = new int[size];
+			index = 0;
 		}
 		public void Push(int value, int count)
 		{

@@ -756,9 +756,9 @@ public float Rotation{get{return rotation;}set{rotation=value;}}
 }
 }
 /// <summary>
-/// The main window: the output folder, a button that converts a route into Map.txt and
-/// Station.txt there, one that converts structure files into .x meshes with PNG textures, and
-/// the log of what the conversions did.
+/// The main window: the output folder, a button that converts a route into Map.txt,
+/// Station.txt and Structure.txt there, one that converts structure files into .x meshes with
+/// PNG textures, and the log of what the conversions did.
 /// </summary>
 public class MyForm:System.Windows.Forms.Form,ILogger
 {
@@ -838,6 +838,12 @@ Directory.CreateDirectory(folder);
 RouteReader reader=new RouteReader(this);
 reader.ConvertRoute(route,Path.Combine(folder,"Map.txt"));
 StationListWriter.WriteStationList(this,reader.Stations,Path.Combine(folder,"Station.txt"));
+Log("Create structure list "+Path.Combine(folder,"Structure.txt"));
+using(StreamWriter structures=new StreamWriter(Path.Combine(folder,"Structure.txt")))
+{
+structures.WriteLine("brasarel structure list 0.02");
+foreach(KeyValuePair<string,string> entry in reader.ObjectNames)structures.WriteLine(entry.Key+","+entry.Value);
+}
 }catch(System.Exception ex){
 Log("[ERROR] "+ex.Message);
 }

@@ -559,7 +559,8 @@ namespace App.Meshes
                 // source's base name, so "wood.bmp" becomes "wood.png".
                 if ((slot.TextureFileName != string.Empty)) //Done
                 {
-                    bitmap = new Bitmap(slot.TextureFileName);
+                    // A 32-bit copy: without alpha, Mono's MakeTransparent paints the key white.
+                    bitmap = new Bitmap(Image.FromFile(slot.TextureFileName));
                     // Color.FromArgb(int).ToArgb() returns the same value, so transparency is
                     // skipped only when ColorKey is 0.
                     if ((Color.FromArgb(slot.ColorKey).ToArgb() != 0))

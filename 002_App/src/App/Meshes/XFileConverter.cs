@@ -85,9 +85,11 @@ namespace App.Meshes
                             throw new FileNotFoundException(nfex.Message + ":" + iff);
                         }
 
-                        Bitmap bmp = new Bitmap(iff);
+                        // A 32-bit copy: without alpha, Mono's MakeTransparent paints the key white.
+                        Bitmap bmp = new Bitmap(Image.FromFile(iff));
                         // Pure black pixels become transparent in the PNG.
                         bmp.MakeTransparent(Color.FromArgb(0,0,0));
+                        Directory.CreateDirectory(Path.GetDirectoryName(CombineWithinDirectory(odir, nfn)));
                         bmp.Save(CombineWithinDirectory(odir, nfn), ImageFormat.Png);
 
                         // Overwrites the file name in the locked buffer, NUL-terminated, before
