@@ -838,8 +838,9 @@ Directory.CreateDirectory(folder);
 RouteReader reader=new RouteReader(this);
 reader.ConvertRoute(route,Path.Combine(folder,"Map.txt"));
 StationListWriter.WriteStationList(this,reader.Stations,Path.Combine(folder,"Station.txt"));
-Log("Create structure list "+Path.Combine(folder,"Structure.txt"));
-using(StreamWriter structures=new StreamWriter(Path.Combine(folder,"Structure.txt")))
+string structureList=Path.Combine(folder,"Structure.txt");
+Log("Create structure list "+structureList);
+using(StreamWriter structures=new StreamWriter(structureList))
 {
 structures.WriteLine("brasarel structure list 0.02");
 foreach(KeyValuePair<string,string> entry in reader.ObjectNames)structures.WriteLine(entry.Key+","+entry.Value);

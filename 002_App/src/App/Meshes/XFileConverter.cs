@@ -89,8 +89,9 @@ namespace App.Meshes
                         Bitmap bmp = new Bitmap(Image.FromFile(iff));
                         // Pure black pixels become transparent in the PNG.
                         bmp.MakeTransparent(Color.FromArgb(0,0,0));
-                        Directory.CreateDirectory(Path.GetDirectoryName(CombineWithinDirectory(odir, nfn)));
-                        bmp.Save(CombineWithinDirectory(odir, nfn), ImageFormat.Png);
+                        string png = CombineWithinDirectory(odir, nfn);
+                        Directory.CreateDirectory(Path.GetDirectoryName(png));
+                        bmp.Save(png, ImageFormat.Png);
 
                         // Overwrites the file name in the locked buffer, NUL-terminated, before
                         // the node is copied. This way the saved mesh refers to the PNG.
