@@ -14,7 +14,7 @@ namespace Tests
         {
             XmlDocument document = new XmlDocument();
             document.LoadXml(
-                "<scenario><TITLE>Morning</TITLE><author>A. Author</author><file>a.xml</file><file>b.xml</file><unknown>x</unknown>" +
+                "<scenario><TITLE>Morning</TITLE><author>A. Author</author><file>a.xml</file><file>b.xml</file><unknown>x</unknown><image/>" +
                 "<route><title>Valley</title><file>map.txt</file></route>" +
                 "<vehicle><title>Railcar</title><comment>two cars</comment></vehicle></scenario>");
 
@@ -23,6 +23,7 @@ namespace Tests
             Assert.Equal("Morning", entry.Title);
             Assert.Equal("A. Author", entry.Author);
             Assert.Equal("b.xml", entry.FilePath);
+            Assert.Equal(string.Empty, entry.ImageUrl);
             Assert.Equal("Valley", entry.Route.Title);
             Assert.Equal("map.txt", entry.Route.FilePath);
             Assert.Null(entry.Route.Route);
@@ -37,6 +38,7 @@ namespace Tests
         public void RateIsClampedAndSetsTheInterval()
         {
             FrameTimer timer = new FrameTimer();
+            Assert.Equal(1000f, timer.Interval);
 
             timer.Rate = 0;
             Assert.Equal(1, timer.Rate);
@@ -132,6 +134,11 @@ namespace Tests
             Assert.True(Sorter(1).Compare(Early, Late) < 0);
             // A blank date sorts first.
             Assert.True(Sorter(2).Compare(Early, Late) < 0);
+
+            // Large numbers of opposite sign keep their order, and a blank number sorts first.
+            ListViewItem largest = new ListViewItem(new[] { "", int.MaxValue.ToString(), "" });
+            Assert.True(Sorter(1).Compare(largest, new ListViewItem(new[] { "", "-1", "" })) > 0);
+            Assert.True(Sorter(1).Compare(new ListViewItem(new[] { "", "", "" }), Early) < 0);
         }
 
         [Fact]

@@ -31,20 +31,20 @@ public class CatalogEntry {
 			loNode = loNodeChild;
 			switch (loNode.Name.ToLower()) {
 				case "title":
-					// FirstChild is null for an empty element, which throws here.
-					loDF.Title = loNode.FirstChild.Value;
+					// An empty element gives an empty string.
+					loDF.Title = loNode.InnerText;
 					break;
 				case "author":
-					loDF.Author = loNode.FirstChild.Value;
+					loDF.Author = loNode.InnerText;
 					break;
 				case "image":
-					loDF.ImageUrl = loNode.FirstChild.Value;
+					loDF.ImageUrl = loNode.InnerText;
 					break;
 				case "comment":
-					loDF.Comment = loNode.FirstChild.Value;
+					loDF.Comment = loNode.InnerText;
 					break;
 				case "file":
-					loDF.FilePath = loNode.FirstChild.Value;
+					loDF.FilePath = loNode.InnerText;
 					break;
 				case "route":
 					// Route and vehicle are read recursively with the same rules.

@@ -6,7 +6,7 @@ namespace App.Catalog {
         public const int MaxRate = 500;
         private System.EventHandler tickHandlers;
         private int rate = 1;
-        private float interval = 0.001f;
+        private float interval = 1000f;
         private int totalTicks = 0;
         private int ticksLastStep = 1;
         private int offset = 0;

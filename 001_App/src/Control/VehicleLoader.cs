@@ -65,7 +65,7 @@ namespace App.Control
 		
 		/// <summary>
 		/// Returns false when the file cannot be opened, has the wrong header, holds an unknown
-		/// keyword or names no PerformanceCurve; each case is logged first.
+		/// keyword or names no PerformanceCurve or Parameters; each case is logged first.
 		/// </summary>
 		public bool Load(App.Catalog.ErrorLog log, string path)
 		{
@@ -108,13 +108,23 @@ namespace App.Control
 					case "panel":
 						// Relative names resolve against the vehicle file's folder; Path.Combine
 						// keeps a rooted name unchanged.
-						files.Add(reader.cdt.ToLower(), System.IO.Path.Combine(directory, reader.ku()));
+						try
+						{
+							files.Add(reader.cdt.ToLower(), System.IO.Path.Combine(directory, reader.ku()));
+						}
+						catch (ArgumentException)
+						{
+							// The reader is closed before a repeated keyword's exception goes on.
+							reader.kx();
+							throw;
+						}
 						break;
 					// Any keyword outside the list above ends the load, so new keywords must be
 					// added to the cases.
 					default:
 						log.abu(string.Format("Invalid syntax '{0}' - {1}", reader.cdt, path));
 						log.abw();
+						reader.kx();
 						return false;
 				}
 			}
@@ -153,8 +163,9 @@ namespace App.Control
 			}
 			else
 			{
-				// Unlike a missing PerformanceCurve, this only logs and the load goes on.
 				log.abu("'Parameters' is not defined - " + path);
+				log.abw();
+				return false;
 			}
 			this.panel = new Sprites.PanelRenderer(this.scene, this.layout, this.config.cgt);
 			if (files.ContainsKey("panel"))
@@ -189,6 +200,7 @@ namespace App.Control
 		public void Unload()
 		{
 			this.vehicle.ClearReferences();
+			if (this.panel != null) this.panel.Dispose();
 			this.panel = null;
 		}
 

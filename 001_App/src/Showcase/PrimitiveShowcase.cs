@@ -94,6 +94,7 @@ namespace Showcase {
             return System.Drawing.Color.FromArgb((int)(red), (int)(green), (int)(blue));
         }
         public override void Dispose() {
+            timer.Tick -= new System.EventHandler(OnTimerTick);
             sphereMesh.Dispose();
             boxMesh.Dispose();
             cylinderMesh.Dispose();

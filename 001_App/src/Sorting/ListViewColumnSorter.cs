@@ -45,7 +45,7 @@ public class ListViewColumnSorter : IComparer {
   }
   /// <summary>
   /// Compares by column according to the column's sort type.
-  /// Numeric columns use int.Parse(),
+  /// Numeric columns use int.TryParse(),
   /// date columns use DateTime.Parse(),
   /// text columns use string.Compare()
   /// </summary>
@@ -69,9 +69,8 @@ public class ListViewColumnSorter : IComparer {
 
     // ListItem이 integer type일 경우
     case SortType.Numeric:	
-      // Throws on text that is not an integer; subtraction can overflow, e.g. int.MaxValue minus
-      // -1 wraps negative.
-      compareResult = int.Parse(listItemX.SubItems[columnIndex].Text) - int.Parse(listItemY.SubItems[columnIndex].Text);
+      // Blank or non-integer text sorts as int.MinValue, so it comes first when ascending.
+      compareResult = safetyInt(listItemX.SubItems[columnIndex].Text).CompareTo(safetyInt(listItemY.SubItems[columnIndex].Text));
       break;
 
     // ListItem이 datetime type일 경우
@@ -101,6 +100,11 @@ public class ListViewColumnSorter : IComparer {
     } catch {
       return DateTime.MinValue;
     }
+  }
+
+  private int safetyInt(string anValue) {
+    int value;
+    return int.TryParse(anValue, out value) ? value : int.MinValue;
   }
 
   public enum SortType : int {

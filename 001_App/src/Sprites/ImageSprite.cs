@@ -25,7 +25,7 @@ public virtual System.Drawing.Rectangle Bounds{get{return DrawBounds;}set{DrawBo
 // The transform is fixed here, so a later SetPosition only takes effect after CreateResources runs
 // again.
 Transform=Microsoft.DirectX.Matrix.Translation((float)DrawBounds.X,(float)DrawBounds.Y,0f);
-BaseLayer=CreateLayer(device,BasePath,ScaleFactor);OverlayLayer=CreateLayer(device,OverlayPath,ScaleFactor);}
+Dispose();BaseLayer=CreateLayer(device,BasePath,ScaleFactor);OverlayLayer=CreateLayer(device,OverlayPath,ScaleFactor);}
 /// <summary>
 /// Applies only when an overlay is loaded, yet changes the base layer; e.g. 0.5 gives (int)127.5 =
 /// 127.

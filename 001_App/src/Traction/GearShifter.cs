@@ -18,7 +18,7 @@ namespace App.Traction
 			this.clock = clock;
 			this.latch = latch;
 			// Both Engaged and Reset reload the steps, so every latch change restarts from step 0,
-			// or clears the steps on eo.
+			// or clears the steps and any pending shift on eo.
 			latch.Engaged += new System.EventHandler(OnLatchChanged);
 			latch.Reset += new System.EventHandler(OnLatchChanged);
 		}
@@ -56,7 +56,7 @@ namespace App.Traction
 		public void Reset()
 		{
 			stepIndex = 0;
-			currentStep = null;
+			currentStep = steps == null ? null : steps[0];
 			direction = 0;
 		}
 		#endregion
@@ -107,6 +107,7 @@ namespace App.Traction
 			default:
 				steps = null;
 				currentStep = null;
+				direction = 0;
 				break;
 			}
 		}
