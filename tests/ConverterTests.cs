@@ -108,7 +108,7 @@ namespace Tests
                     "With Track\n" +
                     "0, .Sta(Alpha; ; 8.3015; ; ; ; ; ; 20), .Stop(1; 5; 6)\n" +
                     "500, .Sta(Beta; p; t), .Stop(1)\n" +
-                    "1000, .Sta(Gamma; 9.0000; 9.0130; ; 0)\n");
+                    "1000, .Sta(Gamma; 9.00; 9.0130; ; 0)\n");
                 ListLogger logger = new ListLogger();
                 RouteReader reader = new RouteReader(logger);
                 reader.ConvertRoute(folder.File("route.csv"), folder.File("Map.txt"));
@@ -134,13 +134,18 @@ namespace Tests
                 "With Track\n" +
                 "0, .RailStart(1; 0; 0; 0)\n" +
                 "100, .Rail(1; 2)\n" +
-                "130, .Pole(1; 0; 1; 50; 0)\n", new ListLogger());
+                "130, .Pole(1; 0; 1; 50; 0)\n" +
+                // A pole set before its rail starts keeps its own offset.
+                "140, .Pole(2; 1; 1; 50; 0)\n" +
+                "160, .RailStart(2; 5; 0; 0)\n", new ListLogger());
 
             Assert.Equal(new[]
             {
                 "0;", "RepeaterBegin0(Rail1,Rail0,1);", "TrackPosition(1,0,0);",
                 "100;", "75;", "TrackPosition(1,0,0);", "100;", "TrackPosition(1,2,0);",
                 "130;", "150;", "RepeaterBegin(Pole1,Pole0_0,1,0,180,50);", "130;",
+                "140;", "160;", "RepeaterBegin0(Rail2,Rail0,2);", "TrackPosition(2,5,0);",
+                "200;", "RepeaterBegin(Pole2,Pole1_0,2,-3.8,0,50);", "160;",
             }, map);
         }
 
@@ -190,6 +195,7 @@ namespace Tests
             Assert.Equal(new[] { new[] { "texture" }, new[] { "background", "0" }, new[] { "", "sky.png" } }, Parse("Texture.Background (0) sky.png"));
             Assert.Equal(new[] { new[] { "$sub", "2" }, new[] { "=", "x", "y" } }, Parse("$Sub(2) = x;y"));
             Assert.Equal(new[] { new[] { "track" }, new[] { "put", "1", "(2;3)" } }, Parse("Track.Put(1; (2;3))"));
+            Assert.Equal(new[] { new[] { "track" }, new[] { "put", "1" } }, Parse("Track.Put(1) "));
 
             SegmentList segments = new SegmentList(new TemplateEngine());
             segments.Parse("Track.Pole(1)");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using App.Meshes;
@@ -100,7 +101,7 @@ namespace Tests
                     "AddVertex, 0, 0, 0\nAddVertex, 1, 0, 0\nAddVertex, 1, 1, 0\nAddVertex, 0, 1, 0\n" +
                     "AddFace, 0, 1, 2, 3\n" +
                     "SetColor, 255, 0, 0\n" +
-                    "LoadTexture, wood.bmp\n" +
+                    "LoadTexture, wood.bmp ;planks\n" +
                     "SetDecalTransparentColor, 255, 0, 0\n" +
                     "CreateMeshBuilder\n" +
                     "Cube, 1, 2, 3\n" +
@@ -145,7 +146,7 @@ namespace Tests
             {
                 Directory.CreateDirectory(folder.File("tex"));
                 WriteTexture(folder.File("tex/sign.bmp"));
-                File.WriteAllText(folder.File("sign.x"),
+                File.WriteAllText(folder.File("sign.X"),
                     "xof 0303txt 0032\n" +
                     "template Vector {\n <3D82AB5E-62DA-11cf-AB39-0020AF71E433>\n FLOAT x;\n FLOAT y;\n FLOAT z;\n}\n" +
                     "Header { 1; 0; 1; }\n" +
@@ -155,9 +156,9 @@ namespace Tests
                     "   TextureFilename { \"tex/sign.bmp\"; }\n  }\n }\n}\n");
                 string output = Path.Combine(folder.FullPath, "output");
 
-                form.ConvertStructures(new[] { folder.File("sign.x") }, output);
+                form.ConvertStructures(new[] { folder.File("sign.X") }, output);
 
-                WrittenMesh mesh = new WrittenMesh(Path.Combine(output, "sign.x"));
+                WrittenMesh mesh = new WrittenMesh(Path.Combine(output, "sign.X"));
                 Assert.Equal(new[] { new[] { 0, 1, 2 } }, mesh.Faces);
                 Assert.Equal("tex/sign.png", WrittenMesh.TextureName(mesh.Materials[0]));
                 using (Bitmap png = new Bitmap(Path.Combine(output, "tex", "sign.png")))
@@ -209,7 +210,8 @@ namespace Tests
         [Fact]
         public void PolygonsAreSplitIntoFansAndLaterGroupsAreShifted()
         {
-            MeshExporter exporter = Vertices(5);
+            // The first group's last vertex is used by no face.
+            MeshExporter exporter = Vertices(6);
             exporter.AddFaceIndices(0, 1, 2, 3, 4);
             exporter.AddMeshGroup();
             exporter.AddVertex(0, 0, 0);
@@ -219,7 +221,34 @@ namespace Tests
 
             WrittenMesh mesh = Save(exporter);
 
-            Assert.Equal(new[] { new[] { 0, 1, 2 }, new[] { 0, 2, 3 }, new[] { 0, 3, 4 }, new[] { 5, 6, 7 }, new[] { 7, 6, 5 } }, mesh.Faces);
+            Assert.Equal(new[] { new[] { 0, 1, 2 }, new[] { 0, 2, 3 }, new[] { 0, 3, 4 }, new[] { 6, 7, 8 }, new[] { 8, 7, 6 } }, mesh.Faces);
+        }
+
+        [Fact]
+        public void SavingAgainWritesTheSameMeshAndTexture()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                using (Bitmap bitmap = new Bitmap(1, 1))
+                    bitmap.Save(folder.File("wood.bmp"), ImageFormat.Bmp);
+                MeshExporter exporter = Vertices(3);
+                exporter.AddFaceIndices(0, 1, 2);
+                exporter.SetTexture(folder.File("wood.bmp"));
+                exporter.AddMeshGroup();
+                exporter.AddVertex(0, 0, 0);
+                exporter.AddVertex(0, 1, 0);
+                exporter.AddVertex(1, 0, 0);
+                exporter.AddFaceIndices(0, 1, 2);
+                Directory.CreateDirectory(folder.File("first"));
+                Directory.CreateDirectory(folder.File("second"));
+
+                exporter.SaveToXFile("mesh.x", folder.File("first"), ParseMode.tgText);
+                exporter.SaveToXFile("mesh.x", folder.File("second"), ParseMode.tgText);
+
+                WrittenMesh mesh = new WrittenMesh(folder.File("second/mesh.x"));
+                Assert.Equal(new[] { new[] { 0, 1, 2 }, new[] { 3, 4, 5 } }, mesh.Faces);
+                Assert.True(File.Exists(folder.File("second/wood.png")));
+            }
         }
 
         [Fact]
@@ -252,18 +281,28 @@ namespace Tests
                 File.WriteAllText(folder.File("plate.csv"),
                     "; a plate\n" +
                     "CreateMeshBuilder;first\n" +
-                    "AddVertex, 1, 2;comment\n" +
+                    "AddVertex, 1.5, 2;comment\n" +
                     "AddVertex, 3, ;none, 4\n" +
                     "addvertex, 5, 6, 7\n" +
                     "AddVertex, 8, 9, 10\n" +
-                    "AddFace, 0, 1, 2, 3\n" +
+                    "AddFace, 0, 1, 2, 3;quad\n" +
                     "SetColor, 0, 255, 0, 0\n" +
                     "Unknown, 1, 2\n");
 
-                new RailwayParser(folder.File("plate.csv"), new ListLogger()).Convert(ParseMode.tgText, folder.FullPath);
+                // A decimal point is read as one where the culture writes a decimal comma.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    new RailwayParser(folder.File("plate.csv"), new ListLogger()).Convert(ParseMode.tgText, folder.FullPath);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
 
                 WrittenMesh mesh = new WrittenMesh(folder.File("plate.x"));
-                Assert.Equal(new[] { new[] { 1f, 2f, 0f }, new[] { 3f, 0f, 4f }, new[] { 5f, 6f, 7f }, new[] { 8f, 9f, 10f } }, mesh.Vertices);
+                Assert.Equal(new[] { new[] { 1.5f, 2f, 0f }, new[] { 3f, 0f, 4f }, new[] { 5f, 6f, 7f }, new[] { 8f, 9f, 10f } }, mesh.Vertices);
                 Assert.Equal(new[] { new[] { 0, 1, 2 }, new[] { 0, 2, 3 } }, mesh.Faces);
                 Assert.Equal(new[] { 0f, 1f, 0f, 1f }, WrittenMesh.FaceColour(mesh.Materials[0]));
             }

@@ -505,7 +505,7 @@ PoleState pole=poles[index];
 // fixed grid. Example: position 130, spacing 50 gives 129/50*50+50 = 150; position 150 gives 150
 // itself.
 writer.WritePosition((position-1)/pole.Spacing*pole.Spacing+pole.Spacing);
-writer.WriteRepeaterBegin("Pole"+index.ToString(),"Pole"+pole.Number+"_"+pole.SubNumber,index,rail.Elevation,pole.Rotation,pole.Spacing);
+writer.WriteRepeaterBegin("Pole"+index.ToString(),"Pole"+pole.Number+"_"+pole.SubNumber,index,pole.Offset,pole.Rotation,pole.Spacing);
 writer.WritePosition(position);
 }
 if(wallsLeft[index].Present)writer.WriteRepeaterBegin0("WallL"+index.ToString(),"WallL"+wallsLeft[index].Style,index);
@@ -697,9 +697,9 @@ switch(text.ToLower())
 case"":return-1;case"p":return int.MinValue;case"t":return int.MaxValue;
 }
 string[] parts=text.Split('.');
-// Time text is H.MMSS in milliseconds: "8.3015" gives 8*3600000 + 30*60000 + 15*1000. Fewer than
-// two digits after the dot, or no dot, throws, and the line's error is logged by ConvertRoute.
-return 3600000*int.Parse(parts[0])+60000*int.Parse(parts[1].Substring(0,2))+1000*int.Parse(parts[1].Substring(2));
+// Time text is H.MM or H.MMSS in milliseconds: "8.3015" gives 8*3600000 + 30*60000 + 15*1000. Fewer
+// than two digits after the dot, or no dot, throws, and the line's error is logged by ConvertRoute.
+return 3600000*int.Parse(parts[0])+60000*int.Parse(parts[1].Substring(0,2))+1000*(parts[1].Length>2?int.Parse(parts[1].Substring(2)):0);
 }
 
 /// <summary>

@@ -12,7 +12,7 @@ namespace App.Meshes
     /// <summary>
     /// Keeps six per-group lists that AddMeshGroup grows together, so one group number addresses a
     /// group's vertices, faces, texture slot, material and normals. Face indices are local to their
-    /// group until SaveToXFile shifts them.
+    /// group; SaveToXFile shifts them only while it writes the file.
     /// </summary>
     public class MeshExporter
     {
@@ -436,8 +436,7 @@ namespace App.Meshes
         public void SaveToXFile(string fileName, string folder, ParseMode mode)
         {
             int layerIndex;
-            short highest;
-            int i;
+            List<List<short>> localFaces;
             short offset;
             int j;
             int totalIndices;
@@ -468,26 +467,17 @@ namespace App.Meshes
             }
 
             //Offset all faces
+            localFaces = this.faces.ConvertAll(group => new List<short>(group));
+            offset = 0;
             for (layerIndex = 1; (layerIndex <= this.layer); layerIndex = (layerIndex + 1))
             {
                 // Turns group-local face indices into mesh-wide ones, in place. Each group is
-                // shifted to one past the highest index of the group before it, and that group was
-                // already shifted, so the offsets add up. Groups using 0..3, 0..2 and 0..5 become
-                // 0..3, 4..6 and 7..12. This lines up with the vertex order written out only when
-                // each group's last vertex is used by some face. A group with no faces gives the
-                // next group an offset of 1. The stored lists stay shifted after the call.
-                highest = 0;
-                for (i = 0; (i < this.faces[layerIndex - 1].Count); i = (i + 1))
-                {
-                    if (highest <= this.faces[(layerIndex - 1)][i])
-                    {
-                        //Find the highest value index in this entire list
-                        highest = this.faces[(layerIndex - 1)][i];
-                    }
-                }
+                // shifted by the vertex count of the groups before it, the order in which the
+                // vertices are written out: groups of 4, 3 and 6 vertices start at 0, 4 and 7. A
+                // copy of the group-local lists is put back once the file is written.
 
                 //Increment
-                offset = (short)((highest + 1));
+                offset = (short)((offset + this.vertices[layerIndex - 1].Count));
                 // Indices are 16-bit, so a shifted value above 32767 wraps to a negative number
                 // here.
                 for (j = 0; (j < this.faces[layerIndex].Count); j = (j + 1))
@@ -560,7 +550,8 @@ namespace App.Meshes
                 if ((slot.TextureFileName != string.Empty)) //Done
                 {
                     // A 32-bit copy: without alpha, Mono's MakeTransparent paints the key white.
-                    bitmap = new Bitmap(Image.FromFile(slot.TextureFileName));
+                    using (Image image = Image.FromFile(slot.TextureFileName))
+                        bitmap = new Bitmap(image);
                     // Color.FromArgb(int).ToArgb() returns the same value, so transparency is
                     // skipped only when ColorKey is 0.
                     if ((Color.FromArgb(slot.ColorKey).ToArgb() != 0))
@@ -571,9 +562,10 @@ namespace App.Meshes
 
                     //Export texture
                     bitmap.Save(Path.Combine(folder, (Path.GetFileNameWithoutExtension(slot.TextureFileName) + ".png")), ImageFormat.Png);
-                    // ExportMeshChildren writes this bare PNG name. A later save loads it relative
-                    // to the current directory.
-                    slot.TextureFileName = (Path.GetFileNameWithoutExtension(this.textures[slotIndex].TextureFileName) + ".png");  //Update texture
+                    bitmap.Dispose();
+                    // ExportMeshChildren writes only the PNG's file name. A later save loads it
+                    // from folder.
+                    slot.TextureFileName = Path.Combine(folder, (Path.GetFileNameWithoutExtension(this.textures[slotIndex].TextureFileName) + ".png"));  //Update texture
                     this.textures[slotIndex] = slot;
                 }
             }
@@ -603,6 +595,9 @@ namespace App.Meshes
             meshData = this.ExportMeshBlock(ref saveObject);
             // The mesh block is created first because the other blocks are added as its children.
             this.ExportMeshChildren(ref meshData); //Done
+
+            // The group-local indices come back, so a later save or normal calculation reads them.
+            this.faces = localFaces;
 
             //Save
             saveObject.Save(); //Saves to the target folder

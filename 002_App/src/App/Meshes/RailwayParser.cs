@@ -8,6 +8,8 @@ using System.Windows.Forms;
 
 using System.Drawing.Imaging;
 
+using System.Globalization;
+
 
 
 
@@ -30,9 +32,9 @@ namespace App.Meshes
 
             dirname = Path.GetFileName(ipath);
 
-            // The comparison is case-sensitive: only a lowercase ".x" is treated as an existing
-            // mesh. Anything else is read as a structure script.
-            if (Path.GetExtension(filename) == ".x")
+            // The comparison ignores case: ".x" and ".X" are treated as an existing mesh.
+            // Anything else is read as a structure script.
+            if (Path.GetExtension(filename).ToLower() == ".x")
             {
                 xconv = new XFileConverter(ipath);
             }
@@ -95,7 +97,7 @@ namespace App.Meshes
                     if (i + 1 >= args.Length) break;
                     try
                     {
-                        v[i] = float.Parse(args[i + 1].Trim());
+                        v[i] = float.Parse(args[i + 1].Trim(), CultureInfo.InvariantCulture);
                     }
                     catch (FormatException)
                     {
@@ -107,7 +109,7 @@ namespace App.Meshes
                                 if (s[j] == ';')
                                 {
                                     s = s.Remove(j);
-                                    v[i] = float.Parse(s);
+                                    float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v[i]);
                                     break;
                                 }
                             }
@@ -164,9 +166,9 @@ namespace App.Meshes
                         mesh.ComputeNormals(false);
                         break;
                     case "loadtexture":
-                        // The texture path is resolved against the script's directory. A missing
-                        // file is skipped without any message.
-                        string texture = Path.Combine(Path.GetDirectoryName(ipath), args[1].Trim());
+                        // The texture path, without a trailing ';' comment, is resolved against the
+                        // script's directory. A missing file is skipped without any message.
+                        string texture = Path.Combine(Path.GetDirectoryName(ipath), App.Utilities.PathHelper.SubstringBefore(args[1], ";").Trim());
                         if (File.Exists(texture)) mesh.SetTexture(texture);
                         break;
                     case "settexturecoordinates":
@@ -183,7 +185,8 @@ namespace App.Meshes
 
         /// <summary>
         /// The first three indices come from v, where comments are already stripped. Indices from
-        /// the fifth field on must be plain integers, and reading stops at the first blank field.
+        /// the fifth field on must be integers with at most a trailing ';' comment, and reading
+        /// stops at the first blank field.
         /// </summary>
         static int[] ReadFaceIndices(string[] args, float[] v)
         {
@@ -193,8 +196,9 @@ namespace App.Meshes
             indices.Add((int)v[2]);
             for (int n = 4; n < args.Length; n++)
             {
-                if (args[n].Trim() == "") break;
-                indices.Add(int.Parse(args[n].Trim()));
+                string index = App.Utilities.PathHelper.SubstringBefore(args[n], ";").Trim();
+                if (index == "") break;
+                indices.Add(int.Parse(index));
             }
             return indices.ToArray();
         }

@@ -41,70 +41,85 @@ namespace App.Meshes
             // The default templates must be registered before FromFile, or the standard nodes
             // cannot be read. The file's own templates are added after loading.
             xfm.RegisterDefaultTemplates();
-            XFile xf = xfm.FromFile(filename);
-            xfm.RegisterXFileTemplates(xf);
-
-            XFileData[] meshes = GetConstituents(xf, XFileGuid.Mesh);
-            XFileSaveData sm = null;
-            if (meshes.Length > 0) sm = XFileAdd(ref so, meshes[0]);
-
-            XFileData[] xm = GetConstituents(meshes[0], XFileGuid.MeshTextureCoords);
-            if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
-
-            xm = GetConstituents(meshes[0], XFileGuid.MeshNormals);
-            if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
-
-            xm = GetConstituents(meshes[0], XFileGuid.MeshVertexColors);
-            if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
-
-            XFileData[] ml = GetConstituents(meshes[0], XFileGuid.MeshMaterialList);
-            if (ml.Length > 0)
+            try
             {
-                XFileSaveData sml = XFileAdd(ref sm, ml[0]);
+                XFile xf = xfm.FromFile(filename);
+                xfm.RegisterXFileTemplates(xf);
 
-                XFileSaveData r;
-                foreach(XFileData fm in GetConstituents(ml[0], XFileGuid.Material))
+                XFileData[] meshes = GetConstituents(xf, XFileGuid.Mesh);
+                XFileSaveData sm = null;
+                if (meshes.Length > 0) sm = XFileAdd(ref so, meshes[0]);
+
+                XFileData[] xm = GetConstituents(meshes[0], XFileGuid.MeshTextureCoords);
+                if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
+
+                xm = GetConstituents(meshes[0], XFileGuid.MeshNormals);
+                if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
+
+                xm = GetConstituents(meshes[0], XFileGuid.MeshVertexColors);
+                if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
+
+                XFileData[] ml = GetConstituents(meshes[0], XFileGuid.MeshMaterialList);
+                if (ml.Length > 0)
                 {
-                    r = XFileAdd(ref sml, fm);
-                    xm = GetConstituents(fm, XFileGuid.TextureFilename);
-                    if (xm.Length > 0)
+                    XFileSaveData sml = XFileAdd(ref sm, ml[0]);
+
+                    XFileSaveData r;
+                    foreach(XFileData fm in GetConstituents(ml[0], XFileGuid.Material))
                     {
-                        GraphicsStream gs = xm[0].Lock();
-                        string fstr = gs.Read(false);
-                        // Removes the terminating NUL of the stored file name.
-                        fstr = fstr.Remove(fstr.Length - 1);
-                        string iff = Path.Combine(dir, fstr);
-                        // The new name keeps the original relative path with only the extension
-                        // changed. It is written back into the mesh data.
-                        string nfn = Path.ChangeExtension(fstr, ".png");
-
-
-                        if (!File.Exists(iff))
+                        r = XFileAdd(ref sml, fm);
+                        xm = GetConstituents(fm, XFileGuid.TextureFilename);
+                        if (xm.Length > 0)
                         {
-                            var nfex = new FileNotFoundException();
-                            throw new FileNotFoundException(nfex.Message + ":" + iff);
+                            GraphicsStream gs = xm[0].Lock();
+                            try
+                            {
+                                string fstr = gs.Read(false);
+                                // Removes the terminating NUL of the stored file name.
+                                fstr = fstr.Remove(fstr.Length - 1);
+                                string iff = Path.Combine(dir, fstr);
+                                // The new name keeps the original relative path with only the extension
+                                // changed. It is written back into the mesh data.
+                                string nfn = Path.ChangeExtension(fstr, ".png");
+
+
+                                if (!File.Exists(iff))
+                                {
+                                    var nfex = new FileNotFoundException();
+                                    throw new FileNotFoundException(nfex.Message + ":" + iff);
+                                }
+
+                                // A 32-bit copy: without alpha, Mono's MakeTransparent paints the key white.
+                                Bitmap bmp;
+                                using (Image image = Image.FromFile(iff))
+                                    bmp = new Bitmap(image);
+                                // Pure black pixels become transparent in the PNG.
+                                bmp.MakeTransparent(Color.FromArgb(0,0,0));
+                                string png = CombineWithinDirectory(odir, nfn);
+                                Directory.CreateDirectory(Path.GetDirectoryName(png));
+                                bmp.Save(png, ImageFormat.Png);
+                                bmp.Dispose();
+
+                                // Overwrites the file name in the locked buffer, NUL-terminated, before
+                                // the node is copied. This way the saved mesh refers to the PNG.
+                                gs.Seek(0, SeekOrigin.Begin);
+                                gs.Write(Encoding.ASCII.GetBytes(nfn + (char)0));
+                            }
+                            finally
+                            {
+                                xm[0].Unlock();
+                            }
+                            XFileAdd(ref r, xm[0]);
                         }
-
-                        // A 32-bit copy: without alpha, Mono's MakeTransparent paints the key white.
-                        Bitmap bmp = new Bitmap(Image.FromFile(iff));
-                        // Pure black pixels become transparent in the PNG.
-                        bmp.MakeTransparent(Color.FromArgb(0,0,0));
-                        string png = CombineWithinDirectory(odir, nfn);
-                        Directory.CreateDirectory(Path.GetDirectoryName(png));
-                        bmp.Save(png, ImageFormat.Png);
-
-                        // Overwrites the file name in the locked buffer, NUL-terminated, before
-                        // the node is copied. This way the saved mesh refers to the PNG.
-                        gs.Seek(0, SeekOrigin.Begin);
-                        gs.Write(Encoding.ASCII.GetBytes(nfn + (char)0));
-                        xm[0].Unlock();
-                        XFileAdd(ref r, xm[0]);
                     }
                 }
+                so.Save();
             }
-            so.Save();
-            so.Dispose();
-            xfm.Dispose();
+            finally
+            {
+                so.Dispose();
+                xfm.Dispose();
+            }
         }
 
         /// <summary>

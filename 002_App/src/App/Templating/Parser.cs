@@ -26,6 +26,8 @@ namespace App.Templating
 		public void Parse(string text)
 		{
 			source = text;
+			// Trailing spaces would leave nothing after the last segment's name or ')'.
+			text = text.TrimEnd();
 
 			// разбор входящей строки на сегменты
 			Segment segment;
@@ -151,6 +153,8 @@ namespace App.Templating
 	{
 		public const int MaxSlots = 256;
 		private string[] slotValues = new string[MaxSlots];
+		// One generator for the engine: generators made in the same instant repeat each other.
+		private Random random = new Random();
 
 		public string[] SlotValues
 		{
@@ -193,7 +197,7 @@ namespace App.Templating
 							int max = Int32.Parse(segment.Arguments[1]);
 							// Random.Next has an exclusive upper bound, so max + 1 makes max
 							// reachable. "$rnd(1;3)" yields 1, 2 or 3.
-							int value = new Random().Next(min, max + 1);
+							int value = random.Next(min, max + 1);
 
 							result += value.ToString();
 							position = close + 1;

@@ -124,9 +124,9 @@ namespace App.Utilities
             if (str[0] == '#')
             {
                 uint col = uint.Parse(str.Substring(1), NumberStyles.AllowHexSpecifier);
-                // Six hex digits leave the alpha byte zero, so the colour is made opaque:
-                // "#FF0000" becomes 0xFFFF0000. An explicit alpha of 00 is made opaque too.
-                if ((col & 0xFF000000u) == 0u) col |= 0xFF000000u;
+                // Six hex digits give no alpha, so the colour is made opaque: "#FF0000" becomes
+                // 0xFFFF0000. Eight digits keep their alpha, 00 included.
+                if (str.Length <= 7) col |= 0xFF000000u;
                 return Color.FromArgb((int)col);
             }
             if (str.IndexOf(',') >= 0)
