@@ -21,7 +21,7 @@ namespace App.Meshes
 			return 0;
 		}
 
-		public static int AddPolygonInverted(ref MeshExporter mesh, params int[] indices)
+		public static int AddDoubleSidedPolygon(ref MeshExporter mesh, params int[] indices)
 		{
 			short[] shortIndices = new short[indices.Length];
 			for(int i = 0; i < indices.Length; i++)
@@ -113,13 +113,13 @@ namespace App.Meshes
 			mesh.ComputeNormals(true);
 		}
 
-		public static void AddSpan(ref MeshExporter mesh, float value1, float value2, float value3, float length)
+		public static void Rotate(ref MeshExporter mesh, float x, float y, float z, float angle)
 		{
-			// A zero length adds nothing to the mesh.
-			if(length == 0)
+			// A zero angle leaves the mesh as it is.
+			if(angle == 0)
 				return;
 
-			mesh.RotateVertices(value1, value2, value3, length);
+			mesh.RotateVertices(x, y, z, angle);
 		}
 
 		public static int PackColor(int red, int green, int blue)

@@ -359,8 +359,6 @@ namespace App.Meshes
                     third = this.vertices[this.layer][this.faces[this.layer][(i + 2)]];
 
                     //Make vectors
-                    edge1 = new Vector3();
-                    edge2 = new Vector3();
                     edge1 = (second.Position - first.Position);
                     edge2 = (third.Position - second.Position);
 
@@ -383,8 +381,6 @@ namespace App.Meshes
                     smoothThird = this.vertices[this.layer][this.faces[this.layer][(i + 2)]];
 
                     //Make vectors
-                    smoothEdge1 = new Vector3();
-                    smoothEdge2 = new Vector3();
                     smoothEdge1 = (smoothSecond.Position - smoothFirst.Position);
                     smoothEdge2 = (smoothThird.Position - smoothSecond.Position);
 
@@ -646,7 +642,7 @@ namespace App.Meshes
                 materialWriter.Write((material.Diffuse.B / 255.0f)); //Blue
                 materialWriter.Write((material.Diffuse.A / 255.0f)); //Alpha
 
-                materialWriter.Write((float)material.SpecularSharpness); //Specular weight (float)
+                materialWriter.Write(material.SpecularSharpness); //Specular weight (float)
                 materialWriter.Write((material.Specular.R / 255.0f)); //Specular Red (as float)
                 materialWriter.Write((material.Specular.G / 255.0f)); //Specular Green
                 materialWriter.Write((material.Specular.B / 255.0f)); //Specular Blue
@@ -690,48 +686,44 @@ namespace App.Meshes
                 }
             }
 
-            MemoryStream mcoords = new MemoryStream();
-            BinaryWriter writeToMCords = new BinaryWriter(mcoords);
+            MemoryStream coordsStream = new MemoryStream();
+            BinaryWriter coordsWriter = new BinaryWriter(coordsStream);
 
             // One coordinate pair per vertex, in the same group-then-vertex order as the positions
             // in the mesh block.
-            writeToMCords.Write(this.GetVertexCount());
+            coordsWriter.Write(this.GetVertexCount());
             foreach (List<MeshExporter.Vertex> subset in this.vertices)
             {
-                foreach (MeshExporter.Vertex vert in subset)
+                foreach (MeshExporter.Vertex vertex in subset)
                 {
-                    MeshExporter.Vertex cv = vert;
-                    writeToMCords.Write(cv.TextureCoords.X);
-                    writeToMCords.Write(cv.TextureCoords.Y);
+                    coordsWriter.Write(vertex.TextureCoords.X);
+                    coordsWriter.Write(vertex.TextureCoords.Y);
                 }
             }
 
-            meshData.AddDataObject(XFileGuid.MeshTextureCoords, string.Empty, Guid.Empty, mcoords.ToArray());
+            meshData.AddDataObject(XFileGuid.MeshTextureCoords, string.Empty, Guid.Empty, coordsStream.ToArray());
 
             //If we have a normals block, write it here
-            MemoryStream cnorm = new MemoryStream();
+            MemoryStream normalsStream = new MemoryStream();
             // MeshNormals layout: normal count, normals, face count, then for each triangle the
             // value 3 and three normal indices. The face count must equal the mesh block's.
-            BinaryWriter normStream = new BinaryWriter(cnorm);
+            BinaryWriter normalsWriter = new BinaryWriter(normalsStream);
 
             //Write normals block
-            normStream.Write(this.GetNormalCount()); //Total number of normals
+            normalsWriter.Write(this.GetNormalCount()); //Total number of normals
 
             //Create normals array
-            int normAdd = 0;
-            foreach (List<Vector3> subsets in this.normals)
+            foreach (List<Vector3> subset in this.normals)
             {
-                foreach (Vector3 norms in subsets)
+                foreach (Vector3 normal in subset)
                 {
-                    normStream.Write(norms.X);
-                    normStream.Write(norms.Y);
-                    normStream.Write(norms.Z);
-                    normAdd++;
+                    normalsWriter.Write(normal.X);
+                    normalsWriter.Write(normal.Y);
+                    normalsWriter.Write(normal.Z);
                 }
             }
 
-            normAdd = 0; //Reset count
-            normStream.Write(this.GetFaceIndexCount()/3);
+            normalsWriter.Write(this.GetFaceIndexCount()/3);
 
             //Create face array
             int normalOffset = -1;
@@ -752,11 +744,10 @@ namespace App.Meshes
                             // normals list.
                             if (j % 3 == 0)
                             {
-                                normStream.Write(3);
+                                normalsWriter.Write(3);
                                 normalOffset++;
                             }
-                            normStream.Write(normalOffset);
-                            normAdd++;
+                            normalsWriter.Write(normalOffset);
                         }
                     }
                 }
@@ -767,17 +758,16 @@ namespace App.Meshes
                         if ((k % 3) == 0)
                         {
                             //Export faces in 3s
-                            normStream.Write(3);
+                            normalsWriter.Write(3);
                         }
                         //Write faces
-                        normStream.Write((this.normalIndices[i][k] + normalOffset));
-                        normAdd++;
+                        normalsWriter.Write((this.normalIndices[i][k] + normalOffset));
                     }
                     normalOffset = (normalOffset + this.normals[i].Count); //Export index array
                 }
             } //Done
 
-            meshData.AddDataObject(XFileGuid.MeshNormals, string.Empty, Guid.Empty, cnorm.ToArray());
+            meshData.AddDataObject(XFileGuid.MeshNormals, string.Empty, Guid.Empty, normalsStream.ToArray());
         }
 
         private XFileSaveData ExportMeshBlock(ref XFileSaveObject saveObject)
@@ -792,10 +782,9 @@ namespace App.Meshes
             writer.Write(this.GetVertexCount()); //Let's export verticies first
             foreach (List<MeshExporter.Vertex> subset in this.vertices)
             {
-                foreach (MeshExporter.Vertex vert in subset)
+                foreach (MeshExporter.Vertex vertex in subset)
                 {
                     //Create vertex array
-                    MeshExporter.Vertex vertex = vert;
                     writer.Write(vertex.Position.X);
                     writer.Write(vertex.Position.Y);
                     writer.Write(vertex.Position.Z);

@@ -18,19 +18,19 @@ namespace App.Meshes
     class RailwayParser
     {
         string data;
-        protected string ipath, ofilename, dirname;
-        BveConverter.ILogger frm;
+        protected string ipath, ofilename, name;
+        BveConverter.ILogger logger;
         XFileConverter xconv;
 
-        public RailwayParser(string filename, BveConverter.ILogger txtout)
+        public RailwayParser(string filename, BveConverter.ILogger logger)
         {
-            frm = txtout; ipath = filename;
+            this.logger = logger; ipath = filename;
 
             // The output name is the input file name with .x. The output directory is passed
             // separately to SaveToXFile.
             ofilename = Path.ChangeExtension(Path.GetFileName(ipath), ".x");
 
-            dirname = Path.GetFileName(ipath);
+            name = Path.GetFileName(ipath);
 
             // The comparison ignores case: ".x" and ".X" are treated as an existing mesh.
             // Anything else is read as a structure script.
@@ -49,37 +49,37 @@ namespace App.Meshes
             }
         }
 
-        public void Convert(ParseMode cache,string opath)
+        public void Convert(ParseMode format,string folder)
         {
-            frm.Log("-------------- converting : " + dirname);
+            logger.Log("-------------- converting : " + name);
    
             // An existing mesh is copied and the method returns. The text parse is skipped, and
             // data was never loaded.
             if (xconv != null)
             {
-                xconv.ExportWithTextures(opath);
-                frm.Log("-------------- completed. --------------");
+                xconv.ExportWithTextures(folder);
+                logger.Log("-------------- completed. --------------");
                 return;
             }
         
-            MeshExporter mesh = StringToXFile(new StringReader(data));
+            MeshExporter mesh = StringToMesh(new StringReader(data));
 
-            if (!Directory.Exists(opath)) Directory.CreateDirectory(opath);
+            if (!Directory.Exists(folder)) Directory.CreateDirectory(folder);
 
-            frm.Log("vertices : " + mesh.GetVertexCount() +
+            logger.Log("vertices : " + mesh.GetVertexCount() +
                           "\r\nfaces (triangle list) : " + mesh.GetFaceIndexCount() / 3);
-            frm.Log("generating .x file and .png textures...");
+            logger.Log("generating .x file and .png textures...");
             
-            mesh.SaveToXFile(ofilename,opath,cache);
-            frm.Log("-------------- completed. --------------");
+            mesh.SaveToXFile(ofilename,folder,format);
+            logger.Log("-------------- completed. --------------");
         }
 
-        protected MeshExporter StringToXFile(StringReader data)
+        protected MeshExporter StringToMesh(StringReader data)
         {
             
             MeshExporter mesh = new MeshExporter();
 
-            frm.Log("analyzing structure file...");
+            logger.Log("analyzing structure file...");
 
             while (true)
             {
@@ -139,7 +139,7 @@ namespace App.Meshes
                         MeshBuilder.AddPolygon(ref mesh, ReadFaceIndices(args, v));
                         break;
                     case "addface2":
-                        MeshBuilder.AddPolygonInverted(ref mesh, ReadFaceIndices(args, v));
+                        MeshBuilder.AddDoubleSidedPolygon(ref mesh, ReadFaceIndices(args, v));
                         break;
                     case "setcolor":
                         // An alpha of 0 is treated as absent and the colour is packed as opaque
@@ -160,7 +160,7 @@ namespace App.Meshes
                         break;
                     case "rotate":
                         // Converts the angle from degrees to radians: 90 becomes about 1.5707964.
-                        MeshBuilder.AddSpan(ref mesh, v[0], v[1], v[2], v[3] * 3.1415927f / 180f);
+                        MeshBuilder.Rotate(ref mesh, v[0], v[1], v[2], v[3] * 3.1415927f / 180f);
                         break;
                     case "generatenormals":
                         mesh.ComputeNormals(false);

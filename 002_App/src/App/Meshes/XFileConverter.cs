@@ -16,109 +16,108 @@ namespace App.Meshes
     class XFileConverter
     {
         string filename;
-        string dir;
+        string directory;
         string name;
         public XFileConverter(string filename)
         {
             this.filename = filename;
             name = Path.GetFileName(filename);
-            dir = Path.GetDirectoryName(filename);
+            directory = Path.GetDirectoryName(filename);
         }
 
         /// <summary>
         /// Copies only the first top-level mesh, with its texture coordinates, normals, vertex
-        /// colours and material list, into a text .x file in odir. Texture images are rewritten as
+        /// colours and material list, into a text .x file in folder. Texture images are rewritten as
         /// PNG. The input must contain at least one mesh.
         /// </summary>
-        public void ExportWithTextures(string odir)
+        public void ExportWithTextures(string folder)
         {
-            if (!Directory.Exists(odir)) Directory.CreateDirectory(odir);
+            if (!Directory.Exists(folder)) Directory.CreateDirectory(folder);
 
 
-            Microsoft.DirectX.Direct3D.XFileManager xfm = new Microsoft.DirectX.Direct3D.XFileManager();
-            Microsoft.DirectX.Direct3D.XFileSaveObject so
-                = xfm.CreateSaveObject(Path.Combine(odir, name), XFileFormat.Text);
+            XFileManager manager = new XFileManager();
+            XFileSaveObject saveObject
+                = manager.CreateSaveObject(Path.Combine(folder, name), XFileFormat.Text);
             // The default templates must be registered before FromFile, or the standard nodes
             // cannot be read. The file's own templates are added after loading.
-            xfm.RegisterDefaultTemplates();
+            manager.RegisterDefaultTemplates();
             try
             {
-                XFile xf = xfm.FromFile(filename);
-                xfm.RegisterXFileTemplates(xf);
+                XFile file = manager.FromFile(filename);
+                manager.RegisterXFileTemplates(file);
 
-                XFileData[] meshes = GetConstituents(xf, XFileGuid.Mesh);
-                XFileSaveData sm = null;
-                if (meshes.Length > 0) sm = XFileAdd(ref so, meshes[0]);
+                XFileData[] meshes = GetConstituents(file, XFileGuid.Mesh);
+                XFileSaveData meshData = null;
+                if (meshes.Length > 0) meshData = XFileAdd(ref saveObject, meshes[0]);
 
-                XFileData[] xm = GetConstituents(meshes[0], XFileGuid.MeshTextureCoords);
-                if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
+                XFileData[] children = GetConstituents(meshes[0], XFileGuid.MeshTextureCoords);
+                if (children.Length > 0) XFileAdd(ref meshData, children[0]);
 
-                xm = GetConstituents(meshes[0], XFileGuid.MeshNormals);
-                if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
+                children = GetConstituents(meshes[0], XFileGuid.MeshNormals);
+                if (children.Length > 0) XFileAdd(ref meshData, children[0]);
 
-                xm = GetConstituents(meshes[0], XFileGuid.MeshVertexColors);
-                if (xm.Length > 0) XFileAdd(ref sm, xm[0]);
+                children = GetConstituents(meshes[0], XFileGuid.MeshVertexColors);
+                if (children.Length > 0) XFileAdd(ref meshData, children[0]);
 
-                XFileData[] ml = GetConstituents(meshes[0], XFileGuid.MeshMaterialList);
-                if (ml.Length > 0)
+                XFileData[] materialLists = GetConstituents(meshes[0], XFileGuid.MeshMaterialList);
+                if (materialLists.Length > 0)
                 {
-                    XFileSaveData sml = XFileAdd(ref sm, ml[0]);
+                    XFileSaveData materialListData = XFileAdd(ref meshData, materialLists[0]);
 
-                    XFileSaveData r;
-                    foreach(XFileData fm in GetConstituents(ml[0], XFileGuid.Material))
+                    XFileSaveData materialData;
+                    foreach(XFileData material in GetConstituents(materialLists[0], XFileGuid.Material))
                     {
-                        r = XFileAdd(ref sml, fm);
-                        xm = GetConstituents(fm, XFileGuid.TextureFilename);
-                        if (xm.Length > 0)
+                        materialData = XFileAdd(ref materialListData, material);
+                        children = GetConstituents(material, XFileGuid.TextureFilename);
+                        if (children.Length > 0)
                         {
-                            GraphicsStream gs = xm[0].Lock();
+                            GraphicsStream stream = children[0].Lock();
                             try
                             {
-                                string fstr = gs.Read(false);
+                                string textureName = stream.Read(false);
                                 // Removes the terminating NUL of the stored file name.
-                                fstr = fstr.Remove(fstr.Length - 1);
-                                string iff = Path.Combine(dir, fstr);
+                                textureName = textureName.Remove(textureName.Length - 1);
+                                string texturePath = Path.Combine(directory, textureName);
                                 // The new name keeps the original relative path with only the extension
                                 // changed. It is written back into the mesh data.
-                                string nfn = Path.ChangeExtension(fstr, ".png");
+                                string pngName = Path.ChangeExtension(textureName, ".png");
 
 
-                                if (!File.Exists(iff))
+                                if (!File.Exists(texturePath))
                                 {
-                                    var nfex = new FileNotFoundException();
-                                    throw new FileNotFoundException(nfex.Message + ":" + iff);
+                                    throw new FileNotFoundException(new FileNotFoundException().Message + ":" + texturePath);
                                 }
 
                                 // A 32-bit copy: without alpha, Mono's MakeTransparent paints the key white.
                                 Bitmap bmp;
-                                using (Image image = Image.FromFile(iff))
+                                using (Image image = Image.FromFile(texturePath))
                                     bmp = new Bitmap(image);
                                 // Pure black pixels become transparent in the PNG.
                                 bmp.MakeTransparent(Color.FromArgb(0,0,0));
-                                string png = CombineWithinDirectory(odir, nfn);
+                                string png = CombineWithinDirectory(folder, pngName);
                                 Directory.CreateDirectory(Path.GetDirectoryName(png));
                                 bmp.Save(png, ImageFormat.Png);
                                 bmp.Dispose();
 
                                 // Overwrites the file name in the locked buffer, NUL-terminated, before
                                 // the node is copied. This way the saved mesh refers to the PNG.
-                                gs.Seek(0, SeekOrigin.Begin);
-                                gs.Write(Encoding.ASCII.GetBytes(nfn + (char)0));
+                                stream.Seek(0, SeekOrigin.Begin);
+                                stream.Write(Encoding.ASCII.GetBytes(pngName + (char)0));
                             }
                             finally
                             {
-                                xm[0].Unlock();
+                                children[0].Unlock();
                             }
-                            XFileAdd(ref r, xm[0]);
+                            XFileAdd(ref materialData, children[0]);
                         }
                     }
                 }
-                so.Save();
+                saveObject.Save();
             }
             finally
             {
-                so.Dispose();
-                xfm.Dispose();
+                saveObject.Dispose();
+                manager.Dispose();
             }
         }
 
@@ -140,46 +139,46 @@ namespace App.Meshes
 
         XFileData[] GetConstituents(XFileData data, Guid type)
         {
-            List<XFileData> r = new List<XFileData>();
+            List<XFileData> found = new List<XFileData>();
             for (int i = 0; i < data.NumberChildren; i++)
             {
                 XFileData child = data.GetChild(i);
-                if (child.Type == type) r.Add(child);
+                if (child.Type == type) found.Add(child);
             }
-            return r.ToArray();
+            return found.ToArray();
         }
 
         XFileData[] GetConstituents(XFile data, Guid type)
         {
-            List<XFileData> r = new List<XFileData>();
+            List<XFileData> found = new List<XFileData>();
             for (int i = 0; i < data.NumberChildren; i++)
             {
                 XFileData child = data.GetChild(i);
-                if (child.Type == type) r.Add(child);
+                if (child.Type == type) found.Add(child);
             }
-            return r.ToArray();
+            return found.ToArray();
         }
 
         /// <summary>
         /// Copies only the node's raw bytes, with an empty name and GUID, and no children. That is
         /// why each needed child is added explicitly.
         /// </summary>
-        XFileSaveData XFileAdd(ref XFileSaveObject o, XFileData d)
+        XFileSaveData XFileAdd(ref XFileSaveObject parent, XFileData data)
         {
-            GraphicsStream q = d.Lock();
-            byte[] bdata = new byte[q.Length];
-            q.Read(bdata, 0, bdata.Length);
-            d.Unlock();
-            return o.AddDataObject(d.Type, string.Empty, Guid.Empty, bdata);
+            GraphicsStream stream = data.Lock();
+            byte[] bytes = new byte[stream.Length];
+            stream.Read(bytes, 0, bytes.Length);
+            data.Unlock();
+            return parent.AddDataObject(data.Type, string.Empty, Guid.Empty, bytes);
         }
 
-        XFileSaveData XFileAdd(ref XFileSaveData o, XFileData d)
+        XFileSaveData XFileAdd(ref XFileSaveData parent, XFileData data)
         {
-            GraphicsStream q = d.Lock();
-            byte[] bdata = new byte[q.Length];
-            q.Read(bdata, 0, bdata.Length);
-            d.Unlock();
-            return o.AddDataObject(d.Type, string.Empty, Guid.Empty, bdata);
+            GraphicsStream stream = data.Lock();
+            byte[] bytes = new byte[stream.Length];
+            stream.Read(bytes, 0, bytes.Length);
+            data.Unlock();
+            return parent.AddDataObject(data.Type, string.Empty, Guid.Empty, bytes);
         }
     }
 }
