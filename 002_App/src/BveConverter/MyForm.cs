@@ -156,11 +156,9 @@ else return text;
 public void ConvertRoute(string path,string outputPath)
 {
 InitDefaultObjects();
-int index;
-string[] cycle;
 // Every ground cycle defaults to the single matching Ground object until a cycle command replaces
 // it.
-for(index=0;index<groundCycles.Length;index++){cycle=new string[]{"Ground"+index.ToString()};groundCycles[index]=cycle;}
+for(int index=0;index<groundCycles.Length;index++)groundCycles[index]=new string[]{"Ground"+index.ToString()};
 // InitDefaultObjects runs first so structure commands in the file can override these default
 // names.
 logger.Log("Convert route "+path);
@@ -192,7 +190,7 @@ else
 {
 // A leading digit gets a space prepended, so a bare number parses as a command with an empty name,
 // which ProcessCommand treats as a position. A leading dot picks up the current "with" prefix.
-if(text.ToCharArray()[0]>='0'&&text.ToCharArray()[0]<='9')text=" "+text;if(text.Substring(0,1)==".")text=prefix+text;
+if(text[0]>='0'&&text[0]<='9')text=" "+text;if(text.Substring(0,1)==".")text=prefix+text;
 SegmentList command=new SegmentList(templateEngine);
 command.Parse(text);
 ProcessCommand(command);
@@ -403,7 +401,7 @@ switch(command[1].SegmentName)
 case"curve":
 float radius=ParseValue(command[1].Arguments[0],0f);
 // The second value takes the sign of the radius, so its direction always follows the curve.
-writer.WriteCurve(radius,(float)(System.Math.Sign(radius)*System.Math.Abs(ParseValue(command[1].Arguments[1],0f))));
+writer.WriteCurve(radius,System.Math.Sign(radius)*System.Math.Abs(ParseValue(command[1].Arguments[1],0f)));
 break;
 
 case"turn":
@@ -602,7 +600,7 @@ pole.Erected=true;
 // A pole on an inactive rail is only recorded here; the repeater is written when a later rail or
 // railstart activates that rail.
 if(!rails[index].Active)break;writer.WritePosition((position-1)/pole.Spacing*pole.Spacing+pole.Spacing);
-writer.WriteRepeaterBegin("Pole"+index.ToString(),string.Concat(new object[]{"Pole",pole.Number,"_",pole.SubNumber}),index,pole.Offset,pole.Rotation,pole.Spacing);
+writer.WriteRepeaterBegin("Pole"+index.ToString(),"Pole"+pole.Number+"_"+pole.SubNumber,index,pole.Offset,pole.Rotation,pole.Spacing);
 writer.WritePosition(position);
 break;}
 

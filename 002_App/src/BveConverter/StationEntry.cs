@@ -8,17 +8,13 @@ namespace BveConverter
         public int EndTime;
         public int Offset;
         public int Channel;
-        /// <summary>
-        /// Fields are filled by position: before goes to EndTime, after to Offset, station_id to
-        /// Channel.
-        /// </summary>
-        public StationEntry(string name,int at,int before,int after,int station_id)
+        public StationEntry(string name,int startTime,int endTime,int offset,int channel)
         {
             this.Name = name;
-            this.StartTime = at;
-            this.EndTime = before;
-            this.Offset = after;
-            this.Channel = station_id;
+            this.StartTime = startTime;
+            this.EndTime = endTime;
+            this.Offset = offset;
+            this.Channel = channel;
         }
     }
 }

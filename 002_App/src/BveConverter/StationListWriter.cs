@@ -22,9 +22,9 @@ namespace BveConverter
             return App.Utilities.PathHelper.FormatTime(dt);
         }
 
-        public static void WriteStationList(ILogger form, List<StationEntry> stations, string filename)
+        public static void WriteStationList(ILogger logger, List<StationEntry> stations, string filename)
         {
-            form.Log("Create station list " + filename);
+            logger.Log("Create station list " + filename);
             using (StreamWriter sw = new StreamWriter(filename))
             {
                 sw.WriteLine("brasarel station list 0.02");
