@@ -21,35 +21,35 @@ namespace App.Utilities
         /// Matching is case-insensitive. When nothing is found, this returns the whole string, as
         /// SubstringAfterLast does. SubstringBeforeLast and SubstringAfter return "" instead.
         /// </summary>
-        public static string SubstringBefore(string str,string after)
+        public static string SubstringBefore(string str,string separator)
         {
-            int k = str.ToLower().IndexOf(after.ToLower());
+            int k = str.ToLower().IndexOf(separator.ToLower());
             if (k == -1) return str;
             return str.Substring(0, k);
         
         }
 
-        public static string SubstringBeforeLast(string str, string after)
+        public static string SubstringBeforeLast(string str, string separator)
         {
-            int k = str.ToLower().LastIndexOf(after.ToLower());
+            int k = str.ToLower().LastIndexOf(separator.ToLower());
             if (k == -1) return "";
             return str.Substring(0, k);
 
         }
 
-        public static string SubstringAfter(string str, string before)
+        public static string SubstringAfter(string str, string separator)
         {
-            int k = str.ToLower().IndexOf(before.ToLower());
+            int k = str.ToLower().IndexOf(separator.ToLower());
             if (k == -1) return "";
-            return str.Substring(k+before.Length);
+            return str.Substring(k+separator.Length);
 
         }
 
-        public static string SubstringAfterLast(string str, string before)
+        public static string SubstringAfterLast(string str, string separator)
         {
-            int k = str.ToLower().LastIndexOf(before.ToLower());
+            int k = str.ToLower().LastIndexOf(separator.ToLower());
             if (k == -1) return str;
-            return str.Substring(k+before.Length);
+            return str.Substring(k+separator.Length);
 
         }
 
@@ -67,12 +67,12 @@ namespace App.Utilities
         /// The key is lowercased. Without a separator, the key is the whole line and the value is
         /// empty.
         /// </summary>
-        public static void SplitKeyValue(string str, ref string key, ref string value,string seperator)
+        public static void SplitKeyValue(string str, ref string key, ref string value,string separator)
         {
-            key     = SubstringBefore(str, seperator).TrimEnd().ToLower();
+            key     = SubstringBefore(str, separator).TrimEnd().ToLower();
             
 
-            value   = SubstringAfter(str, seperator).TrimStart();
+            value   = SubstringAfter(str, separator).TrimStart();
         }
 
         public static void SplitKeyValue(string str, ref string key, ref string value)
@@ -160,18 +160,18 @@ namespace App.Utilities
 
         public static string FormatTime(int value)
         {
-            int xvalue, s, m, h;
+            int remaining, s, m, h;
             // Milliseconds are truncated and hours wrap modulo 24, so 90,000,000 (25 h) prints as
             // 01:00:00.
-            xvalue = value / 1000;
+            remaining = value / 1000;
 
-            s = xvalue % 60;
-            xvalue = xvalue / 60;
+            s = remaining % 60;
+            remaining = remaining / 60;
 
-            m = xvalue % 60;
-            xvalue = xvalue / 60;
+            m = remaining % 60;
+            remaining = remaining / 60;
 
-            h = xvalue % 24;
+            h = remaining % 24;
 
             return String.Format("{0}:{1}:{2}", h.ToString("00"), m.ToString("00"), s.ToString("00"));
         }
