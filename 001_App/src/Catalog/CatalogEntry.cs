@@ -24,39 +24,37 @@ public class CatalogEntry {
 	/// unknown names are ignored and a repeated name keeps the last value.
 	/// </summary>
 	public static CatalogEntry FromXml(XmlNode anRoot) {
-		CatalogEntry loDF = new CatalogEntry();
+		CatalogEntry loEntry = new CatalogEntry();
 
-		XmlNode loNode;
-		foreach (XmlNode loNodeChild in anRoot.ChildNodes) {
-			loNode = loNodeChild;
+		foreach (XmlNode loNode in anRoot.ChildNodes) {
 			switch (loNode.Name.ToLower()) {
 				case "title":
 					// An empty element gives an empty string.
-					loDF.Title = loNode.InnerText;
+					loEntry.Title = loNode.InnerText;
 					break;
 				case "author":
-					loDF.Author = loNode.InnerText;
+					loEntry.Author = loNode.InnerText;
 					break;
 				case "image":
-					loDF.ImageUrl = loNode.InnerText;
+					loEntry.ImageUrl = loNode.InnerText;
 					break;
 				case "comment":
-					loDF.Comment = loNode.InnerText;
+					loEntry.Comment = loNode.InnerText;
 					break;
 				case "file":
-					loDF.FilePath = loNode.InnerText;
+					loEntry.FilePath = loNode.InnerText;
 					break;
 				case "route":
 					// Route and vehicle are read recursively with the same rules.
-					loDF.Route = FromXml(loNode);
+					loEntry.Route = FromXml(loNode);
 					break;
 				case "vehicle":
-					loDF.Vehicle = FromXml(loNode);
+					loEntry.Vehicle = FromXml(loNode);
 					break;
 			}
 		}
 
-		return loDF;
+		return loEntry;
 	}
 }
 }

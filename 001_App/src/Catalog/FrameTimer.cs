@@ -39,8 +39,8 @@ namespace App.Catalog {
             }
             set {
                 // Rate is clamped to 1..500, so Interval ranges from 1000 down to 2.
-                rate = System.Math.Min(System.Math.Max(value, 1), 500);
-                interval = 1000f / (float)(rate);
+                rate = System.Math.Min(System.Math.Max(value, 1), MaxRate);
+                interval = 1000f / rate;
             }
         }
         public float Interval {
