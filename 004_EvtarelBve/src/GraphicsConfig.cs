@@ -24,26 +24,26 @@ namespace Evtarel.Bve
         /// <returns></returns>
         public static GraphicsConfig LoadFromXml(string fileName)
         {
-            GraphicsConfig g;
+            GraphicsConfig config;
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(GraphicsConfig));
                 using (FileStream myFileStream = new FileStream(fileName, FileMode.Open))
                 {
-                    g = (GraphicsConfig)serializer.Deserialize(myFileStream);
+                    config = (GraphicsConfig)serializer.Deserialize(myFileStream);
                 }
             }
             catch
             {
                 // Any read or parse failure falls back to defaults, where Windowed is true and
                 // both sizes are zero.
-                g = new GraphicsConfig();
+                config = new GraphicsConfig();
             }
             // The path is set even on fallback, so a later save creates the file where the read
             // was attempted.
-            g.xmlfile = fileName;
+            config.xmlfile = fileName;
 
-            return g;
+            return config;
         }
 
         /// <summary>

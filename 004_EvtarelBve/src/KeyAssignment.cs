@@ -1,3 +1,5 @@
+using System.Windows.Forms;
+
 namespace Evtarel.Bve {
 	/// <summary>
 	/// Values 0 to 5 line up with the six entries of each Axis row.
@@ -72,14 +74,16 @@ namespace Evtarel.Bve {
 			get {
 				KeyAssignment ret = new KeyAssignment();
 				ret.Axis = new int[4][];
-				ret.Axis[0] = new int[] { 0x28, 0, 0x26, 0, 0, 0 };
-				ret.Axis[1] = new int[] { 'Q', 'A', 'Z', 0, 0, 0 };
-				ret.Axis[2] = new int[] { 0, 0xbc, 0xbe, 0, 0, 0xbf };
-				ret.Axis[3] = new int[] { 'Q', 'A', 'Z', '1', 0, 0 };
-				ret.Switch = new int[] { 0xd, 0x6b, 0x08 };
-				ret.Ats = new int[] { 0x20, 0x2d, 0x2e, 0x24, 0x23, 0x21, 0x22, '2', '3', '4', '5', '6', '7', '8',
-					'9', '0' };
-				ret.Simulation = new int[] { 'h', 'b', 'd', 'f', 'e', 'n', '`', 'V', 'r', 't', 'v', 'w', 'P' };
+				ret.Axis[0] = new int[] { (int)Keys.Down, 0, (int)Keys.Up, 0, 0, 0 };
+				ret.Axis[1] = new int[] { (int)Keys.Q, (int)Keys.A, (int)Keys.Z, 0, 0, 0 };
+				ret.Axis[2] = new int[] { 0, (int)Keys.Oemcomma, (int)Keys.OemPeriod, 0, 0, (int)Keys.OemQuestion };
+				ret.Axis[3] = new int[] { (int)Keys.Q, (int)Keys.A, (int)Keys.Z, (int)Keys.D1, 0, 0 };
+				ret.Switch = new int[] { (int)Keys.Enter, (int)Keys.Add, (int)Keys.Back };
+				ret.Ats = new int[] { (int)Keys.Space, (int)Keys.Insert, (int)Keys.Delete, (int)Keys.Home, (int)Keys.End, (int)Keys.PageUp,
+					(int)Keys.PageDown, (int)Keys.D2, (int)Keys.D3, (int)Keys.D4, (int)Keys.D5, (int)Keys.D6, (int)Keys.D7, (int)Keys.D8,
+					(int)Keys.D9, (int)Keys.D0 };
+				ret.Simulation = new int[] { (int)Keys.NumPad8, (int)Keys.NumPad2, (int)Keys.NumPad4, (int)Keys.NumPad6, (int)Keys.NumPad5,
+					(int)Keys.Decimal, (int)Keys.NumPad0, (int)Keys.V, (int)Keys.F3, (int)Keys.F5, (int)Keys.F7, (int)Keys.F8, (int)Keys.P };
 				return ret;
 			}
 		}

@@ -131,20 +131,20 @@ namespace Evtarel.Bve {
 				}
 				// Loaded keys are copied over fresh defaults, so missing or short arrays keep
 				// default keys for the rest; extra entries are dropped.
-				KeyAssignment def = ret.KeyAssignment;
+				KeyAssignment deserialized = ret.KeyAssignment;
 				ret.KeyAssignment = KeyAssignment.Default;
-				if (def.Axis != null) {
+				if (deserialized.Axis != null) {
 					// The getter returns a struct copy, but its arrays are the stored ones, so
 					// copying into them updates the stored assignment.
 					if (ret.KeyAssignment.Axis != null) {
-						for (int i = 0; i < Math.Min(def.Axis.Length, ret.KeyAssignment.Axis.Length); i++) {
-							copyArraySafe(def.Axis[i], ret.KeyAssignment.Axis[i]);
+						for (int i = 0; i < Math.Min(deserialized.Axis.Length, ret.KeyAssignment.Axis.Length); i++) {
+							copyArraySafe(deserialized.Axis[i], ret.KeyAssignment.Axis[i]);
 						}
 					}
 				}
-				copyArraySafe(def.Switch, ret.KeyAssignment.Switch);
-				copyArraySafe(def.Ats, ret.KeyAssignment.Ats);
-				copyArraySafe(def.Simulation, ret.KeyAssignment.Simulation);
+				copyArraySafe(deserialized.Switch, ret.KeyAssignment.Switch);
+				copyArraySafe(deserialized.Ats, ret.KeyAssignment.Ats);
+				copyArraySafe(deserialized.Simulation, ret.KeyAssignment.Simulation);
 			} catch {
 				ret = new Preferences();
 				ret.hideAssists.Add("detail");
