@@ -51,8 +51,7 @@ namespace App.Dynamics
 		{
 			System.Random random;
 			float noise;
-			bool check = !slipping;
-			if (!check)
+			if (slipping)
 			{
 				adhesionForce = 0;
 			}
@@ -62,23 +61,20 @@ namespace App.Dynamics
 				random = new System.Random();
 				// The noise is a small random factor centred on 1. It makes the breakaway
 				// threshold vary from call to call. A new Random is created on every call.
-				noise = 1 + (float)(System.Math.Sqrt(-0.001 * System.Math.Log(random.NextDouble())) * System.Math.Sin(6.283185307179586 * random.NextDouble()));
+				noise = 1 + (float)(System.Math.Sqrt(-0.001 * System.Math.Log(random.NextDouble())) * System.Math.Sin(2 * System.Math.PI * random.NextDouble()));
 				// Slip starts when the combined force is larger than the noisy adhesion limit.
 				// Once slipping, adhesionForce stays at 0.
-				check = !(System.Math.Abs(slipForce + adhesionForce) > friction * staticForce * noise);
-				if (!check)
+				if (System.Math.Abs(slipForce + adhesionForce) > friction * staticForce * noise)
 					slipping = true;
 			}
 		}
 		public void IntegrateSpeed()
 		{
-			bool check = !slipping;
-			if (!check)
+			if (slipping)
 				bodyCopy.ke(3.6f * (DriveForce() - slipForce + BrakeForce() - adhesionForce) / stiffness);
 			// Slip ends when the mismatch changes sign, or whenever the axle is not slipping. In
 			// that case the copy is resynchronised to the body.
-			check = slipping && !(System.Math.Sign(bodyCopy.cdj - body.cdj) == -System.Math.Sign(speedDifference));
-			if (!check)
+			if (!slipping || System.Math.Sign(bodyCopy.cdj - body.cdj) == -System.Math.Sign(speedDifference))
 			{
 				bodyCopy.cdj = body.cdj;
 				speedDifference = 0;

@@ -35,7 +35,7 @@ namespace App.Dynamics
 			float startSpeed = body.cdj;
 			// On the first pass, resistance is only the grade force, average sine times g times
 			// mass. UpdateFriction reads that value.
-			resistance = estimator.AverageFriction * 9.80665f * totalMass;
+			resistance = estimator.AverageFriction * Gravity * totalMass;
 			rightAxle.UpdateFriction();
 			leftAxle.UpdateFriction();
 			body.ke(3.6f * (rightAxle.SlipForce + leftAxle.SlipForce - resistance) / totalMass);
@@ -46,7 +46,7 @@ namespace App.Dynamics
 			// Below a speed of 3, extra starting resistance fades linearly from 0.004 g times the
 			// mass at standstill to zero at 3.
 			if (body.cdm < 3)
-				resistance += 0.004f * (1 - body.cdm / 3) * 9.80665f * totalMass;
+				resistance += 0.004f * (1 - body.cdm / 3) * Gravity * totalMass;
 			// Multiplying by cdl makes resistance oppose the direction of travel.
 			resistance *= body.cdl;
 			rightAxle.CheckSlip();
@@ -77,8 +77,8 @@ namespace App.Dynamics
 			// The load factor is 1 plus the added load over the empty mass plus the axle stiffness
 			// terms. SetLoad has to be called again after the car data change.
 			loadFactor = 1 + load * carCount / (carMassFront * frontCarCount + rightAxle.Stiffness + carMassRear * rearCarCount + leftAxle.Stiffness);
-			rightAxle.StaticForce = frontMass * 9.80665f;
-			leftAxle.StaticForce = rearMass * 9.80665f;
+			rightAxle.StaticForce = frontMass * Gravity;
+			leftAxle.StaticForce = rearMass * Gravity;
 			totalMass = frontMass + rearMass;
 		}
 		#endregion
@@ -99,15 +99,13 @@ namespace App.Dynamics
 			carCount = frontCarCount + rearCarCount;
 			// One track sample is taken per car.
 			estimator.SampleCount = (int)carCount;
-			bool check = !autoResistance;
-			if (!check)
+			if (autoResistance)
 			{
 				dragCoefficient = 0.275f + 0.076f * (carCount - 1);
 				rollingCoefficient = 0.000242f * frontMass + 2.75e-05f  * rearMass;
 				staticResistance = 0.0162f * frontMass + 0.00765f  * rearMass;
 			}
-			check = !autoEquivalentMass;
-			if (!check)
+			if (autoEquivalentMass)
 				equivalentMass = 5.8839903f * (frontMass + rearMass);
 		}
 		#endregion

@@ -32,14 +32,14 @@ namespace Showcase {
             motionSource = source;
             pitchSpring = new PrimitiveShowcase.Spring(frameTimer);
             pitchSpring.cec = 0.7f;
-            pitchSpring.ceb = 3.1415926535897931f;
+            pitchSpring.ceb = (float)System.Math.PI;
             yawSpring = new PrimitiveShowcase.Spring(frameTimer);
             // Yaw copies pitch's settings so both axes respond alike.
             yawSpring.cec = pitchSpring.cec;
             yawSpring.ceb = pitchSpring.ceb;
-            sphereMesh = ShapeMesh.mk(device, Microsoft.DirectX.Direct3D.Mesh.Sphere(device, 12f, 8, 8));
-            boxMesh = ShapeMesh.mk(device, Microsoft.DirectX.Direct3D.Mesh.Box(device, 24f, 12f, 48f));
-            cylinderMesh = ShapeMesh.mk(device, Microsoft.DirectX.Direct3D.Mesh.Cylinder(device, 3f, 3f, 48f, 4, 1));
+            sphereMesh = ShapeMesh.mk(device, Microsoft.DirectX.Direct3D.Mesh.Sphere(device, SphereRadius, 8, 8));
+            boxMesh = ShapeMesh.mk(device, Microsoft.DirectX.Direct3D.Mesh.Box(device, BoxWidth, 12f, 48f));
+            cylinderMesh = ShapeMesh.mk(device, Microsoft.DirectX.Direct3D.Mesh.Cylinder(device, CylinderRadius, CylinderRadius, 48f, 4, 1));
             ln.X = -20;
             lo.Width = 48;
             lo.Height = lo.Width;
@@ -57,13 +57,13 @@ namespace Showcase {
             ln.Y = (context.ccz.PresentationParameters.BackBufferHeight - lo.Height) / 2;
             base.Draw(context);
             float motion = ((IMotionState)pitchSpring).cek + 0.25f * ((IMotionState)pitchSpring).cel + ((IMotionState)yawSpring).cek + 0.25f * ((IMotionState)yawSpring).cel;
-            System.Drawing.Color color = BlendColor(System.Math.Abs(10f * motion));
+            System.Drawing.Color color = BlendColor(System.Math.Abs(ColorScale * motion));
             // Offset is 1920 times each spring's cek. It shifts the sphere, and divided by 60 it
             // becomes the body's tilt in radians.
-            System.Drawing.PointF offset = new System.Drawing.PointF(160f * (12f * ((IMotionState)yawSpring).cek), 160f * (12f * ((IMotionState)pitchSpring).cek));
+            System.Drawing.PointF offset = new System.Drawing.PointF(OffsetScaleX * (SphereRadius * ((IMotionState)yawSpring).cek), OffsetScaleY * (SphereRadius * ((IMotionState)pitchSpring).cek));
             // Squaring keeps spin non-negative, and the two arms turn opposite ways by negating
             // it.
-            float spin = 500f * (motion * motion);
+            float spin = SpinScale * (motion * motion);
             Microsoft.DirectX.Matrix baseTransform = Microsoft.DirectX.Matrix.Translation((float)(lo.Left) + (float)(lo.Width) / 2f + offset.X, -lo.Top - lo.Height / 2f + offset.Y, 300f);
             context.ccz.Transform.World = baseTransform;
             sphereMesh.mh(color);
@@ -91,7 +91,7 @@ namespace Showcase {
             int red = (int)(128f + System.Math.Max(System.Math.Min(2f * intensity, 1f), 0f) * 64f);
             int green = (int)(128f + System.Math.Max(System.Math.Min((-2f) * intensity + 1f, 1f), 0f) * 64f);
             int blue = 128;
-            return System.Drawing.Color.FromArgb((int)(red), (int)(green), (int)(blue));
+            return System.Drawing.Color.FromArgb(red, green, blue);
         }
         public override void Dispose() {
             timer.Tick -= new System.EventHandler(OnTimerTick);
@@ -104,7 +104,7 @@ namespace Showcase {
             private const int HistoryLength = 250;
             private Accumulator accumulator;
             public Spring(FrameTimer frameTimer) : base(frameTimer) {
-                accumulator = new Accumulator(250);
+                accumulator = new Accumulator(HistoryLength);
             }
             protected override void OnTick(object sender, System.EventArgs args) {
                 // Fed before base.OnTick, so anything the base step reads from the accumulator

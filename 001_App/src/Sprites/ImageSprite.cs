@@ -11,9 +11,9 @@ protected int DepthLevel=0;protected Microsoft.DirectX.Matrix Transform=Microsof
 /// Stored as ARGB and read only when layers are built, so set it before CreateResources.
 /// </summary>
 public System.Drawing.Color TintColor{get{return Tint;}set{Tint=value;}}public void SetColorKey(System.Drawing.Color color){ColorKey=color.ToArgb();}
-public float Scale{get{return ScaleFactor;}set{ScaleFactor=value;}}public virtual bool LoadBaseImage(string path){bool exists=File.Exists(path);
-if(!exists)return false;BasePath=path;System.Drawing.Image image=System.Drawing.Image.FromFile(path);try{DrawBounds.Width=image.Width;DrawBounds.Height=image.Height;
-}finally{exists=image==null;if(!exists)((IDisposable)image).Dispose();}return true;}public virtual bool LoadOverlayImage(string path){
+public float Scale{get{return ScaleFactor;}set{ScaleFactor=value;}}public virtual bool LoadBaseImage(string path){
+if(!File.Exists(path))return false;BasePath=path;System.Drawing.Image image=System.Drawing.Image.FromFile(path);try{DrawBounds.Width=image.Width;DrawBounds.Height=image.Height;
+}finally{if(image!=null)image.Dispose();}return true;}public virtual bool LoadOverlayImage(string path){
 if(!File.Exists(path))return false;OverlayPath=path;return true;}
 public float[] Alphas{get{return ChannelAlpha;}set{ChannelAlpha=value;}}public int Depth{get{return DepthLevel;}set{DepthLevel=value;}}
 /// <summary>
@@ -24,7 +24,7 @@ public virtual void SetPosition(System.Drawing.Point position){DrawBounds.X=posi
 public virtual System.Drawing.Rectangle Bounds{get{return DrawBounds;}set{DrawBounds=value;}}public virtual void CreateResources(Microsoft.DirectX.Direct3D.Device device){
 // The transform is fixed here, so a later SetPosition only takes effect after CreateResources runs
 // again.
-Transform=Microsoft.DirectX.Matrix.Translation((float)DrawBounds.X,(float)DrawBounds.Y,0f);
+Transform=Microsoft.DirectX.Matrix.Translation(DrawBounds.X,DrawBounds.Y,0f);
 Dispose();BaseLayer=CreateLayer(device,BasePath,ScaleFactor);OverlayLayer=CreateLayer(device,OverlayPath,ScaleFactor);}
 /// <summary>
 /// Applies only when an overlay is loaded, yet changes the base layer; e.g. 0.5 gives (int)127.5 =
@@ -37,6 +37,6 @@ if(path==null)return null;return m.ShapeMesh.mj(device,GetImageRectangle(path),s
 /// <summary>
 /// A 40×64 image yields (0, 0, 40, -64).
 /// </summary>
-protected virtual System.Drawing.RectangleF GetImageRectangle(string path){System.Drawing.RectangleF rectangle;using(System.Drawing.Image image=System.Drawing.Image.FromFile(path)){rectangle=new System.Drawing.RectangleF(0f,0f,(float)image.Width,-(float)image.Height);}return rectangle;}
-public virtual void Draw(m.RenderContext context,Microsoft.DirectX.Matrix parent){context.ccz.SetTransform(Microsoft.DirectX.Direct3D.TransformType.World,Transform*parent);bool missing=OverlayLayer==null;if(!missing)OverlayLayer.ml(context);missing=BaseLayer==null;if(!missing){BaseLayer.ml(context);BaseLayer.ml(context,true);}}
-public void Dispose(){bool missing=BaseLayer==null;if(!missing)BaseLayer.Dispose();missing=OverlayLayer==null;if(!missing)OverlayLayer.Dispose();}}}
+protected virtual System.Drawing.RectangleF GetImageRectangle(string path){System.Drawing.RectangleF rectangle;using(System.Drawing.Image image=System.Drawing.Image.FromFile(path)){rectangle=new System.Drawing.RectangleF(0f,0f,image.Width,-image.Height);}return rectangle;}
+public virtual void Draw(m.RenderContext context,Microsoft.DirectX.Matrix parent){context.ccz.SetTransform(Microsoft.DirectX.Direct3D.TransformType.World,Transform*parent);if(OverlayLayer!=null)OverlayLayer.ml(context);if(BaseLayer!=null){BaseLayer.ml(context);BaseLayer.ml(context,true);}}
+public void Dispose(){if(BaseLayer!=null)BaseLayer.Dispose();if(OverlayLayer!=null)OverlayLayer.Dispose();}}}

@@ -28,7 +28,7 @@ namespace App.Traction
 		public bool TryCommitShift()
 		{
 			// With no pending direction the method never shifts, even once the time has passed.
-			if (!(direction == 0 ? false : clock.ceh >= shiftTime))
+			if (direction == 0 || clock.ceh < shiftTime)
 				return false;
 			else
 			{
@@ -41,14 +41,14 @@ namespace App.Traction
 		/// </summary>
 		public void ShiftUp()
 		{
-			if (!(stepIndex < steps.cri - 1))
+			if (stepIndex >= steps.cri - 1)
 				return;
 			shiftTime = clock.ceh + currentStep.ShiftDelayUp;
 			direction = 1;
 		}
 		public void ShiftDown()
 		{
-			if (!(stepIndex > 0))
+			if (stepIndex <= 0)
 				return;
 			shiftTime = clock.ceh + currentStep.ShiftDelayDown;
 			direction = -1;
@@ -75,7 +75,7 @@ namespace App.Traction
 				return steps;
 			} set {
 				// Assigning the same list again does not reset the step index.
-				if (!(value == steps))
+				if (value != steps)
 				{
 					steps = value;
 					stepIndex = 0;

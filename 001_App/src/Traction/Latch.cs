@@ -65,8 +65,7 @@ namespace App.Traction
 		{
 			// A request that differs from the engaged state starts the hold. A hold already
 			// running is not restarted.
-			bool check = !(state != er.eo && requested != state) || held;
-			if (!check)
+			if (state != er.eo && requested != state && !held)
 			{
 				holdUntil = clock.ceh + holdOffset;
 				held = true;
@@ -74,8 +73,7 @@ namespace App.Traction
 			}
 			// Once the hold expires, the latch returns to eo and raises Reset, so the new request
 			// can engage later in this same call.
-			check = !held || clock.ceh < holdUntil;
-			if (!check)
+			if (held && clock.ceh >= holdUntil)
 			{
 				held = false;
 				state = er.eo;
@@ -83,11 +81,9 @@ namespace App.Traction
 			}
 			// The pending value is only taken while the latch is in eo, so it stays frozen while
 			// engaged.
-			check = !(state == er.eo);
-			if (!check)
+			if (state == er.eo)
 				pendingValue = pending;
-			check = !(requested != er.eo && state == er.eo) || held;
-			if (!check)
+			if (requested != er.eo && state == er.eo && !held)
 			{
 				state = requested;
 				OnEngaged();

@@ -24,8 +24,7 @@ namespace App.Traction
 			float slack;
 			dv input;
 			float drive, limitValue, forceValue, excess;
-			bool check = !(limit == 0);
-			if (!check)
+			if (limit == 0)
 			{
 				// With a zero limit, traction is still stepped with a default input so that its
 				// state keeps advancing.
@@ -36,7 +35,7 @@ namespace App.Traction
 			else
 			{
 				// The slack is 1 - adhesionRatio, 0.4 by default. An adhesion ratio of 1 would
-				// make the division at line 883 divide by zero.
+				// make the division by slack below divide by zero.
 				slack = 1 - adhesionRatio;
 				input = new dv(speed / mass, rateCoefficient * gain * System.Math.Max(speed - thresholdForce, 0) / (1 - slack * damping));
 				drive = System.Math.Min(traction.ComputeForce(input), 0);
@@ -46,8 +45,7 @@ namespace App.Traction
 				// the limit. Example: drive -4600 with a rate of 0.23 gives 20000 + 20000 -
 				// limitValue.
 				excess = -drive / (rateCoefficient * gain) + thresholdForce - limitValue;
-				check = !(excess > 0);
-				if (!check)
+				if (excess > 0)
 				{
 					// The friction brake never drops below the threshold force.
 					brakeForce = System.Math.Max(forceValue - excess * adhesionRatio / slack, thresholdForce);

@@ -76,8 +76,7 @@ namespace App.Traction
 		private void Interpolate(float value)
 		{
 			float ratio;
-			bool check = upperLimit != lowerLimit && !(value * (float)System.Math.Sign(lowerLimit) <= System.Math.Abs(lowerLimit));
-			if (!check)
+			if (upperLimit == lowerLimit || value * System.Math.Sign(lowerLimit) <= System.Math.Abs(lowerLimit))
 			{
 				ratio = value / lowerLimit - 1;
 			}
@@ -88,8 +87,7 @@ namespace App.Traction
 			// The ratio is capped at 1, so values past the upper limit yield upperValue rather
 			// than extrapolating.
 			ratio = System.Math.Min(ratio, 1);
-			check = !(ratio < 0);
-			if (!check)
+			if (ratio < 0)
 			{
 				// A negative ratio blends from lowerValue towards the no-load output. At ratio -1,
 				// a value of zero, the result is lowerOutput.

@@ -34,7 +34,7 @@ namespace App.Traction
 		
 		public void UpdateTelemetry()
 		{
-			this.body.__n5feceb66ffc86f38d952786c();
+			this.body.Update();
 			this.brake.buu();
 			// Body and brake update before the model steps, and telemetry is read afterwards so it
 			// reflects this step.
