@@ -160,7 +160,7 @@ namespace App.Meshes
                         break;
                     case "rotate":
                         // Converts the angle from degrees to radians: 90 becomes about 1.5707964.
-                        MeshBuilder.Rotate(ref mesh, v[0], v[1], v[2], v[3] * 3.1415927f / 180f);
+                        MeshBuilder.Rotate(ref mesh, v[0], v[1], v[2], v[3] * (float)Math.PI / 180f);
                         break;
                     case "generatenormals":
                         mesh.ComputeNormals(false);
