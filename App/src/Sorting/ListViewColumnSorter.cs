@@ -57,7 +57,7 @@ public class ListViewColumnSorter : IComparer {
     ListViewItem listItemX = (ListViewItem) x;
     ListViewItem listItemY = (ListViewItem) y;
     // use the column's own sort type when one is given for it
-    if (!(sortTypes == null) && (sortTypes.Length > columnIndex))
+    if (sortTypes != null && sortTypes.Length > columnIndex)
       sortType = sortTypes[columnIndex];
 
     switch (sortType) {

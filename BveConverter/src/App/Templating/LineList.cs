@@ -11,7 +11,6 @@ namespace App.Templating
 			// Trimmed before expansion; a null text throws here.
 			Add(engine.Expand(text.Trim()));
 		}
-		[System.Runtime.CompilerServices.IndexerName("Item")]
 		public new string this[int index] { get { return index >= Count ? string.Empty : base[index]; } }
 
 		public LineList(TemplateEngine templateEngine) { engine = templateEngine; }
