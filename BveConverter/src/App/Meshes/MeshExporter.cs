@@ -557,11 +557,11 @@ namespace App.Meshes
                     }
 
                     //Export texture
-                    bitmap.Save(Path.Combine(folder, (Path.GetFileNameWithoutExtension(slot.TextureFileName) + ".png")), ImageFormat.Png);
-                    bitmap.Dispose();
                     // ExportMeshChildren writes only the PNG's file name. A later save loads it
                     // from folder.
-                    slot.TextureFileName = Path.Combine(folder, (Path.GetFileNameWithoutExtension(this.textures[slotIndex].TextureFileName) + ".png"));  //Update texture
+                    slot.TextureFileName = Path.Combine(folder, (Path.GetFileNameWithoutExtension(slot.TextureFileName) + ".png"));  //Update texture
+                    bitmap.Save(slot.TextureFileName, ImageFormat.Png);
+                    bitmap.Dispose();
                     this.textures[slotIndex] = slot;
                 }
             }
